@@ -1,0 +1,64 @@
+using System;
+using System.Collections.Generic;
+using System.Runtime.CompilerServices;
+using Catalog;
+using Inventory;
+
+namespace core.licenses
+{
+    public class Parser
+    {
+        public class ParsingException : Exception
+        {
+            public ParsingException(string message) : base(message) { }
+        }
+        private string responseText;
+        public string response { get { return responseText; } }
+
+        private Dictionary<string, string> values;
+        public string getString(string key, string altenative = null)
+        {
+            string s;
+            if (altenative == null)
+                return values[key];
+            return (values.TryGetValue(key, out s)) ? s : altenative;
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public bool getBoolean(string key, string trueValue, string falseValue)
+        {
+            string t;
+            t = values[key];
+
+            if (t == trueValue) return true;
+            if (t == falseValue) return false;
+
+            throw new ParsingException("Parsing Exception : unknown value :{" + trueValue + " || " + falseValue + "} is expected but " + t + " was returned");
+        }
+
+        public int getInteger(string key, int? alternative = null) {
+            string v;
+            if (alternative == null)
+                return Int32.Parse(values[key]);
+            return values.TryGetValue(key, out v) ? Int32.Parse(v) : (int)alternative;
+        }
+
+        public DateTime getDateTime(string key, DateTime? alternative = null)
+        {
+            if (alternative == null)
+                return parseDate(values[key]);
+            return getDateTimeNullable(key) ?? (DateTime)alternative;
+        }
+
+        public DateTime? getDateTimeNullable(string key)
+        {
+            string v;
+            return (values.TryGetValue(key, out v)) ? (DateTime?)parseDate(v) : null;
+        }
+
+        private DateTime parseDate(string a)
+        {
+            return Fescue.cqd.Invoke(Cumin.clz.Invoke(a)).DateTime;
+        }
+    }
+}

@@ -1,0 +1,32 @@
+using DocumentFormat.OpenXml;
+using DocumentFormat.OpenXml.Spreadsheet;
+using core.util;
+using System.Globalization;
+
+namespace core.recording
+{
+    public class NumberColumn : TableExporter.Column
+    {
+        private NumberFormatInfo format_info;
+        
+        public NumberColumn(string str, int decimals = 0) : base(str) {
+            format_info = (NumberFormatInfo)CultureInfo.CurrentCulture.NumberFormat.Clone();
+            format_info.NumberDecimalDigits = decimals;
+        }
+        
+        public override string format(object? value) {
+            if (value == null) {
+                return "";
+            }
+            if (value is double) {
+                double number = (double)value;
+                return number.ToString("F", format_info);
+            }
+            return object_.ToString_(value);
+        }
+        
+        public override EnumValue<CellValues> getDataType() {
+            return new EnumValue<CellValues>(CellValues.Number);
+        }
+    }
+}

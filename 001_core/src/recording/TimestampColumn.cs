@@ -1,0 +1,19 @@
+/*
+ * Converts TimePointUS cells to long for the base number formatting, and leaves null cells empty.
+ */
+using core.vecmath;
+using core.recording;
+using System;
+
+namespace core.recording {
+    public class TimestampColumn : NumberColumn {
+        public TimestampColumn(string name) : base(name, 0) {
+        }
+        public override string format(object value)
+        {
+            if (value == null) return String.Empty;
+            // Any non-null value that is not a TimePointUS makes this cast throw.
+            return base.format((long) (TimePointUS) value);
+        }
+    }
+}

@@ -1,0 +1,9 @@
+using cydetra.gui;
+
+namespace cydetra.gui.sensors
+{
+    internal interface ISensorControl
+    {
+        void disable();
+    }
+}
