@@ -60,7 +60,7 @@ namespace core.diagnostics
             });
         }
 
-        public static void info(object sender, LogTag tag, string message = "", [CallerFilePath]  string filePath = "", [CallerMemberName] string memberName = "", [CallerLineNumber] int lineNumber = 0)
+        public static void info(object sender, LogTag tag = LogTag.General, string message = "", [CallerFilePath]  string filePath = "", [CallerMemberName] string memberName = "", [CallerLineNumber] int lineNumber = 0)
         {
             LoggingEventHandler?.Invoke(sender, new LogEventArgs
             {

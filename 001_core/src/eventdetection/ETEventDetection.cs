@@ -3,6 +3,7 @@ using System.Runtime.CompilerServices;
 using core.sensors;
 using core.vecmath;
 using eyelogic;
+using Point2d = core.vecmath.Point2d;
 using System.Collections.Generic;
 using System.Data;
 using System.Linq;

@@ -14,7 +14,7 @@ namespace core.presentation {
 
         public override EventSample createEventSample(Node evaluatingNode) {
             return new EventSampleEvent(timestamp, evaluatingNode.id, evaluatingNode.version,
-                "SensorStatus", String.Format("{0}/{1}", sensor.GetName(), sensor.guid));
+                "SensorStatus", String.Format("{0}/{1}", sensor.GetName(), sensor.GetGuid()));
         }
     }
 }

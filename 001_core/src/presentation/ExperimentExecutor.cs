@@ -86,6 +86,20 @@ namespace core.presentation
 			return this.vars;
 		}
 
+		public void pushEvents(params ExperimentEvent[] events) {
+			// Timer, input and sensor threads keep pushing after the run has closed its queue: drop those events.
+			if ( this.evBuffer.IsAddingCompleted ) {
+				return;
+			}
+			try {
+				this.evBuffer.Add(new List<ExperimentEvent>(events));
+			}
+			catch (InvalidOperationException) {
+				return;
+			}
+			this.EmitExperimentStatus( new StatusExperimentEventQueued(events) );
+		}
+
 
 		// ---
 		[MethodImpl(MethodImplOptions.NoInlining)]
@@ -114,23 +128,23 @@ namespace core.presentation
 			Assert.assert(runs == 1, "An experiment executor can only be run once");
 
 			ExperimentSetup experiment = this.CONF.experiment;
-			List<Sensor> sensors = RecordingSetup.collectSensors(experiment);
+			List<Sensor> sensors = RecordingSetup.GetUsedSensors(experiment);
 
-			RecordingSetup.OperationResult<bool> connected = RecordingSetup.connectSensors(sensors, this.CONF.dryRun);
-			if ( !connected.value ) {
-				this.EmitExperimentStatus( new StatusExperimentAborted(Tx.t["Sensors could not be connected: "], connected.message) );
+			RecordingSetup.OperationResult<bool> loaded = RecordingSetup.LoadSensors(sensors, !this.CONF.dryRun);
+			if ( !loaded.Value ) {
+				this.EmitExperimentStatus( new StatusExperimentAborted(Tx.t["Sensors could not be loaded: "], loaded.SensorName) );
 				return null;
 			}
 
-			RecordingSetup.OperationResult<bool> loaded = RecordingSetup.loadSensors(sensors, this.CONF.dryRun);
-			if ( !loaded.value ) {
-				this.EmitExperimentStatus( new StatusExperimentAborted(Tx.t["Sensors could not be loaded: "], loaded.message) );
+			RecordingSetup.OperationResult<bool> connected = RecordingSetup.ConnectSensors(sensors, !this.CONF.dryRun);
+			if ( !connected.Value ) {
+				this.EmitExperimentStatus( new StatusExperimentAborted(Tx.t["Sensors could not be connected: "], connected.SensorName) );
 				return null;
 			}
 
-			RecordingSetup.OperationResult<bool> started = RecordingSetup.startSensors(sensors, this.CONF.dryRun, this.CONF.presentationDisplay.IdentifierName);
-			if ( !started.value ) {
-				this.EmitExperimentStatus( new StatusExperimentAborted(Tx.t["Sensors could not be started: "], started.message) );
+			RecordingSetup.OperationResult<bool> started = RecordingSetup.StartSensors(sensors, !this.CONF.dryRun, this.CONF.presentationDisplay.IdentifierName);
+			if ( !started.Value ) {
+				this.EmitExperimentStatus( new StatusExperimentAborted(Tx.t["Sensors could not be started: "], started.SensorName) );
 				return null;
 			}
 
@@ -138,12 +152,12 @@ namespace core.presentation
 			if ( !this.CONF.dryRun ) {
 				Directory.CreateDirectory(this.CONF.currentRecordDirPath);
 
-				RecordingSetup.OperationResult<List<StreamWriter>> opened = RecordingSetup.openSensorWriters(sensors, this.CONF.currentRecordDirPath);
-				if ( null == opened.value ) {
-					this.EmitExperimentStatus( new StatusExperimentAborted(Tx.t["Recording files could not be created: "], opened.message) );
+				RecordingSetup.OperationResult<List<StreamWriter>> opened = RecordingSetup.StartRecording(sensors, this.CONF.currentRecordDirPath);
+				if ( null == opened.Value ) {
+					this.EmitExperimentStatus( new StatusExperimentAborted(Tx.t["Recording files could not be created: "], opened.SensorName) );
 					return null;
 				}
-				writers = opened.value;
+				writers = opened.Value;
 			}
 
 			if ( this.CONF.dryRun ) {
@@ -159,15 +173,19 @@ namespace core.presentation
 			DateTime startTime = DateTime.Now;
 
 			try {
-				RecordingSetup.subscribeSensorStatus(sensors, this.onSensorStatusChanged);
+				RecordingSetup.SubscribeStatus(sensors, this.onSensorStatusChanged);
 				this.executeGraph();
 			}
-			catch (Exception) {
+			catch (Exception ex) {
 				// The graph interpretation failed somewhere and the executor can do nothing but abort the run.
+				if ( !(ex is ExecutionAbortException) ) {
+					Logging.error(this, LogTag.Exception, "Experiment run failed: " + ex.ToString());
+					this.EmitExperimentStatus( new StatusExperimentAborted(Tx.t["Experiment run failed"]) );
+				}
 				this.finalizeTimersNoExcept();
-				RecordingSetup.stopSensors(sensors);
+				RecordingSetup.StopSensors(sensors);
 				if ( null != writers ) {
-					RecordingSetup.closeWriters(writers);
+					RecordingSetup.CloseWriters(writers);
 				}
 				this.CONF.recorder.stopRecording(null);
 
@@ -180,13 +198,13 @@ namespace core.presentation
 				return null;
 			}
 			finally {
-				RecordingSetup.unsubscribeSensorStatus(sensors, this.onSensorStatusChanged);
+				RecordingSetup.UnsubscribeStatus(sensors, this.onSensorStatusChanged);
 			}
 
 			this.finalizeTimersNoExcept();
-			RecordingSetup.stopSensors(sensors);
+			RecordingSetup.StopSensors(sensors);
 			if ( null != writers ) {
-				RecordingSetup.closeWriters(writers);
+				RecordingSetup.CloseWriters(writers);
 			}
 
 			this.CONF.recorder.stopRecording(null);

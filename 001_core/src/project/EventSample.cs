@@ -49,6 +49,9 @@ namespace core.project {
 
 	public partial class EventSampleNode : EventSample {
 		public override string        typeIdentifier { get { return "ND";    } }
+
+		public EventSampleNode(TimePointUS timestamp, Guid nodeID, int nodeVersion, string name) : base(timestamp, nodeID, nodeVersion, string.Empty, name ?? string.Empty, false) {
+		}
 	}
 
 	public class EventSampleEvent : EventSample {

@@ -2,6 +2,8 @@ using core.sensors;
 using core.util;
 using core.vecmath;
 using eyelogic;
+using Point2d = eyelogic.Point2d;
+using Point3d = eyelogic.Point3d;
 using System;
 using System.Globalization;
 using System.IO;

@@ -1,4 +1,4 @@
-using eyelogic.ELCsApi;
+using static eyelogic.ELCsApi;
 using core.sensors;
 using core.util;
 using System.Windows;
@@ -19,9 +19,15 @@ namespace core.project
         private SensorEL eyeTracerELAdapter;
         private Project experimentProject;
         private NodeSettings calibrationSettings;
+        public NodeETCalibration(SensorEL sensor)
+        {
+            setEyeTracerELAdapter(sensor);
+        }
+
         public override void initProject(Project project)
         {
             experimentProject = project;
+            experimentProject.registerSetting(this);
             calibrationSettings = GlobalSettings.getSetting(id);
 
             if (calibrationSettings.get<NumericEntry>(SETTING_ID_CALIBRATION_ENABLED) == null
@@ -36,8 +42,6 @@ namespace core.project
                 Assert.assert(provider != null, "provider", "ET Calibration and Validation Node constructor", "Outside the scope of applicable variables");
                 calibrationList.set(provider.settings);
             }
-
-            experimentProject.registerSetting(this);
         }
 
         public override void clear()

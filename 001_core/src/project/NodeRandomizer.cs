@@ -6,7 +6,6 @@ using c = core.project;
 using cp = core.presentation;
 using u = core.util;
 using s = core.settings;
-using p = Inventory.Datura;
 
 namespace core.project
 {
@@ -22,16 +21,21 @@ namespace core.project
 
         public IReadOnlyList<Guid> containedNodes { get { return _nodes.AsReadOnly(); } }
 
+        public NodeRandomizer()
+        {
+            _nodes = new List<Guid>();
+        }
+
         public override void initProject(Project project)
         {
             _project = project;
+            _project.registerSetting(this);
 
             _settings = s::GlobalSettings.getSetting(id);
             if (_settings.Get<s::ListEntry>(VARIABLE_ID_NUM_RANDOM) == null)
             {
                 _settings.getOrCreate<s::ListEntry>(VARIABLE_ID_NUM_RANDOM).SetOptions(new List<string>());
             }
-            _project.registerSetting(this);
         }
         public override void clear()
         {

@@ -74,14 +74,14 @@ namespace core.project
       }
     }
 
-    protected void emitSensorErrorEvent(string message, params object[] args)
+    protected void emitSensorErrorEvent(string status_error, params object[] args)
     {
       if (_sensor_status_event != null)
       {
-        _sensor_status_event(this, new SensorErrorArgs(message, args));
+        _sensor_status_event(this, new SensorErrorArgs(status_error, args));
       }
 
-      core.diagnostics.Logging.error(this, diagnostics.LogTag.Sensor, message, args);
+      core.diagnostics.Logging.error(this, diagnostics.LogTag.Sensor, string.Format(status_error, args));
     }
 
 

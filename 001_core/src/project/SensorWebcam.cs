@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Diagnostics.CodeAnalysis;
 using System.IO;
 using System.Linq;
-using core.atom;
 using core.util;
 using Microsoft.Toolkit.Wpf.UI.XamlHost;
 using Windows.Media.Capture;
@@ -31,6 +30,11 @@ string propertyName = "") => this.PropertyChanged?.Invoke(sender: this, e: new S
         public static readonly Guid guid;
         public static readonly string name;
         public List<Sensor.Settings> m_sensorSettings;
+
+        public SensorWebcam()
+        {
+            this.semaphore = new System.Threading.SemaphoreSlim(1);
+        }
 
         public override bool isEnabledByDefault { get { return false; } }
         public override bool isDeactivatable { get { return true; } }
@@ -415,12 +419,12 @@ string propertyName = "") => this.PropertyChanged?.Invoke(sender: this, e: new S
 
         public WindowsXamlHost getCaptureElement()
         {
-            return this.captureElement;
+            return this.captureElement ??= new WindowsXamlHost();
         }
 
         static SensorWebcam()
         {
-            guid = new Guid(g: "00000000-0000-0000-0000-000000000000");
+            guid = new Guid(g: "{c602cbc6-18da-4e1b-95d7-cf84fa4cecd1}");
             name = "Webcam";
         }
     }

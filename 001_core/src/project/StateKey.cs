@@ -7,5 +7,13 @@ namespace core.project {
 
         [DataMember(Name = "Key")]
         public string key;
+
+        public override bool Equals(object obj) {
+            return obj is StateKey other && string.Equals(key, other.key, System.StringComparison.Ordinal);
+        }
+
+        public override int GetHashCode() {
+            return key?.GetHashCode() ?? 0;
+        }
     }
 }

@@ -123,7 +123,7 @@ namespace core.project {
             if (!(value.X >= otherValue.X) || !(value.Y >= otherValue.Y)) {
                 return -1;
             }
-            if (value.X == otherValue.X || value.Y == otherValue.Y) {
+            if (value.X == otherValue.X && value.Y == otherValue.Y) {
                 return 0;
             }
             Assert.assert(otherValue.X <= value.X);

@@ -50,7 +50,6 @@ namespace core.recording
                 #endregion
 
                 this._workbook.Save();
-                this._document.Close();
                 this._document.Dispose();
             }
 

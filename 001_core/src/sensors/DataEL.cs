@@ -1,11 +1,11 @@
-using braralio;
+using eyelogic;
 using System.Collections.Generic;
 using core.project;
 using core.util;
 using core.vecmath;
 using core.eventdetection;
 using core.presentation;
-using braralio.ELCsApi;
+using static eyelogic.ELCsApi;
 
 namespace core.sensors
 {

@@ -52,7 +52,7 @@ namespace core.sensors
             SETTING_ID_CALIBRATION = "calibration method";
             DEFAULT_EL_SETTINGS = new Dictionary<string, Sensor.Settings>()
             {
-                { "usb", new Sensor.Settings(){name = "USB", settings = new List<string>(){ "uvp", "Tobii 4C", "Tobii 5", "4L" } } }
+                { SETTING_ID_CALIBRATION, new Sensor.Settings(){name = "USB", settings = new List<string>(){ "5", "9", "2", "1" } } }
             };
         }
 

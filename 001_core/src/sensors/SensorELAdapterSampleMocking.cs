@@ -1,5 +1,5 @@
 using eyelogic;
-using eyelogic.ELCsApi;
+using static eyelogic.ELCsApi;
 using System;
 
 namespace core.sensors
@@ -66,8 +66,8 @@ namespace core.sensors
             const double border = 20.0;
 
             (var rndX,var rndY) = getRandomPointInUnitCircle();
-            var newX = util.clamp(pt.x + rndX * width * maxJitterRatio, border, width-border);
-            var newY = util.clamp(pt.y + rndY * height * maxJitterRatio, border, height-border);
+            var newX = Math.Clamp(pt.x + rndX * width * maxJitterRatio, border, width-border);
+            var newY = Math.Clamp(pt.y + rndY * height * maxJitterRatio, border, height-border);
 
             return new Point2d(newX,newY);
         }

@@ -7,7 +7,9 @@ using core.project;
 using core.util;
 using core.vecmath;
 using eyelogic;
-using eyelogic.ELCsApi;
+using Point2d = eyelogic.Point2d;
+using Point3d = eyelogic.Point3d;
+using static eyelogic.ELCsApi;
 
 namespace core.sensors
 {
@@ -137,6 +139,16 @@ namespace core.sensors
         public override string GetSerialNumber()
         {
             return !connected ? string.Empty : serialNumberAsString(deviceConfig);
+        }
+
+        private string frameRate(List<int> rates)
+        {
+            return rates[frameRateIndex].ToString();
+        }
+
+        private static string serialNumberAsString(DeviceConfig config)
+        {
+            return config.deviceSerial.ToString();
         }
 
         public override string GetLicenseInformation()

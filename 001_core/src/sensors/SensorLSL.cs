@@ -81,6 +81,14 @@ namespace core.sensors
 			}
 		}
 
+		public SensorLSL()
+		{
+			theWriterLock = new object();
+			fetchRateCutoffSeconds = 0.1;
+			fetchThread = new BackgroundWorker { WorkerSupportsCancellation = true };
+			fetchThread.DoWork += fetchSamples;
+		}
+
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		private void fetchSamples(object sender, DoWorkEventArgs args)
 		{
@@ -91,7 +99,7 @@ namespace core.sensors
 				{
 					int available = inlet.samples_available();
 					double timestamp = inlet.pull_sample(buffer, fetchRateCutoffSeconds);
-					if (available == 0 || timestamp == 0d)
+					if (timestamp == 0d)
 					{
 						continue;
 					}
@@ -346,9 +354,9 @@ namespace core.sensors
 					{
 						channels = parsedChannels;
 					}
-					if (int.TryParse(dataSet.Tables[0].Rows[0].ItemArray[3].ToString(), out int parsedSamplingRate))
+					if (double.TryParse(dataSet.Tables[0].Rows[0].ItemArray[3].ToString(), System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out double parsedSamplingRate))
 					{
-						samplingrate = parsedSamplingRate;
+						samplingrate = (int)Math.Round(parsedSamplingRate);
 					}
 					lslConnected = true;
 					notifyConnected(channels);
@@ -518,7 +526,7 @@ namespace core.sensors
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		static SensorLSL()
 		{
-			guid = new System.Guid("");
+			guid = new System.Guid("{438904bf-4cd7-4307-9c24-eec6d2f3c27c}");
 			productName = "LabStreaming Layer";
 		}
 	}

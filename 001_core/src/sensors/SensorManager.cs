@@ -6,14 +6,22 @@ namespace core.sensors
 {
     public static class SensorManager
     {
-        private readonly static SensorEL prototypeSensorEL = null;
+        // CYDETRA_EYETRACKER=mock runs on the simulated tracker, =adapter keeps the device's timing with simulated gaze.
+        private readonly static SensorEL prototypeSensorEL = Environment.GetEnvironmentVariable("CYDETRA_EYETRACKER") switch
+        {
+            "mock" => new SensorELMock(),
+            "adapter" => new SensorELAdapterSampleMocking(),
+            _ => null,
+        };
         private readonly static SensorEL sensorEL = prototypeSensorEL ?? new SensorEL();
         private readonly static SensorLSL sensorLSL = new SensorLSL();
+        private readonly static project.SensorWebcam sensorWebcam = new project.SensorWebcam();
 
         private readonly static Dictionary<Guid, project.Sensor> guidToSensor = new()
         {
             [SensorEL.guid] = sensorEL,
             [SensorLSL.guid] = sensorLSL,
+            [project.SensorWebcam.guid] = sensorWebcam,
         };
 
         public static project.Sensor? getSensor(Guid guid) => guidToSensor.GetValueOrDefault(guid);

@@ -60,6 +60,10 @@ namespace core.settings {
             }
         }
         
+        public void set (IReadOnlyList<string> value) {
+            SetKeys (value);
+        }
+        
         static KeyEntry () {
             List<string> values = new List<string>();
             

@@ -70,13 +70,15 @@ namespace core.settings {
             }
         }
         
+        public void set (IReadOnlyList<string> value) {
+            SetOptions (value);
+        }
+        
         public void AddOption (string value, bool selectLatest) {
             if (null == keys) {
                 index = 0;
                 
                 keys = new List<string>();
-                
-                notifyChanged (this);
             }
             
             keys.Add (value);
@@ -84,6 +86,8 @@ namespace core.settings {
             if (selectLatest) {
                 index = (keys.Count - 1);
             }
+            
+            notifyChanged (this);
         }
         
         public void remove (string value, bool selectLatest) {

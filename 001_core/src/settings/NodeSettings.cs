@@ -93,6 +93,11 @@ namespace core.settings
             }
         }
 
+        public EntryType get<EntryType>(String identifier) where EntryType : SettingEntry
+        {
+            return Get<EntryType>(identifier);
+        }
+
         //retrieve and provide on-demand initialization for OPTIONAL settings
         [MethodImpl(MethodImplOptions.NoInlining)]
         public EntryType getOrCreate<EntryType>(String identifier) where EntryType : SettingEntry, new()

@@ -52,6 +52,10 @@ namespace core.settings {
             }
         }
 
+        public void set (bool value) {
+            SetBoolean (value);
+        }
+
         public void SetInteger (int value) {
             if (!isInteger || (this.value != value)) {
                 this.value = value;

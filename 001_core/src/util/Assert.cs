@@ -55,10 +55,10 @@ namespace core.util
             return stringBuilder.ToString();
         }
 
-        public static void init(bool writeToLogFile)
+        public static void init(bool isTopmost)
         {
 
-            assertLogWriter = new TraceLogWriter(writeToLogFile);
+            assertLogWriter = new TraceLogWriter(isTopmost);
         }
 
         public static void close()
@@ -110,6 +110,12 @@ namespace core.util
         {
             if (condition == false)
                 fail(conditionExpr, filePath, memberName, lineNumber);
+        }
+
+        public static void assert([DoesNotReturnIf(false)] bool condition, string format, params object[] args)
+        {
+            if (condition == false)
+                fail(string.Format(format, args));
         }
 
 
@@ -230,7 +236,7 @@ namespace core.util
 
                         if (streamWriter != null)
                         {
-                            streamWriter.Write(text);
+                            streamWriter.WriteLine(text);
                             streamWriter.Flush();
                         }
                     }

@@ -6,6 +6,7 @@ using core.project;
 using core.util;
 using core.vecmath;
 using eyelogic;
+using Point2d = core.vecmath.Point2d;
 using cydetra.gui.stimulus;
 using System.Windows.Controls;
 

@@ -9,6 +9,7 @@ using core.project;
 using core.util;
 using core.vecmath;
 using eyelogic;
+using Point2d = core.vecmath.Point2d;
 
 namespace cydetra.gui.analysis {
     public class LineChartOverlay : OverlayBase {

@@ -111,7 +111,7 @@ namespace cydetra.gui.stimulus {
 					swap(list, j, j - 1);
 					// If the last-swapped content doesn't overlap with the current one,
 					// decrease `target`.
-					if(!Rect2d.intersected(list[j].rect, list[j - 1].rect, withEdges: true)) {
+					if(!Rect2d.intersected(list[j].rect, list[j - 1].rect, rightClosure: true)) {
 						target = Math.Max(0, target - 1);
 					}
 				}
@@ -120,7 +120,7 @@ namespace cydetra.gui.stimulus {
 					swap(list, j, j + 1);
 					// If the last-swapped content doesn't overlap with the current one,
 					// increase `target`.
-					if(!Rect2d.intersected(list[j].rect, list[j + 1].rect, withEdges: true)) {
+					if(!Rect2d.intersected(list[j].rect, list[j + 1].rect, rightClosure: true)) {
 						target = Math.Min(target + 1, list.Count - 1);
 					}
 				}

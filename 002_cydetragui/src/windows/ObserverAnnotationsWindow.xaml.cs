@@ -9,6 +9,7 @@
  * has set Owner.
  */
 using eyelogic;
+using Point2d = eyelogic.Point2d;
 using core.presentation;
 using core.project;
 using core.settings;
