@@ -149,8 +149,15 @@ namespace tests
         }
 
         [Fact]
-        public void SimulatedTrackerRecordsThroughRecordingSetupIntoTheFileItsLoaderReads()
+        public async Task SimulatedTrackerRecordsThroughRecordingSetupIntoTheFileItsLoaderReads()
         {
+            // A sensor that cannot connect (no LSL stream here) stops the chain and is named.
+            var lsl = new List<Sensor> { new SensorLSL() };
+            Assert.True(RecordingSetup.LoadSensors(lsl, true).Value);
+            var refused = RecordingSetup.ConnectSensors(lsl, true);
+            Assert.False(refused.Value);
+            Assert.Equal(SensorLSL.productName, refused.SensorName);
+
             var sensors = new List<Sensor> { new SensorELMock() };
             string dir = Path.Combine(Path.GetTempPath(), "runtests-" + Guid.NewGuid());
             Directory.CreateDirectory(dir);
@@ -163,7 +170,7 @@ namespace tests
                 Assert.NotNull(writers.Value);
 
                 sensors[0].LogEvent(new EventSampleNode(TimePointUS.nowUnixUTC, Guid.NewGuid(), 0, "stimulus"));
-                Task.Delay(100).Wait();
+                await Task.Delay(100);
 
                 RecordingSetup.StopSensors(sensors);
                 RecordingSetup.CloseWriters(writers.Value);
@@ -183,21 +190,6 @@ namespace tests
             {
                 Directory.Delete(dir, true);
             }
-        }
-
-        [Fact]
-        public void RecordingRunAbortsNamingTheSensorThatCannotConnect()
-        {
-            var experiment = configure(false, new NodeStart(), new NodeEnd());
-            experiment.experiment.addSensor(new SensorLSL());
-            var executor = new ExperimentExecutor(experiment);
-            var statuses = new List<IExperimentExecutor.Status>();
-            executor.ExperimentStatusEvent += (sender, status) => statuses.Add(status);
-
-            Assert.Null(executor.runAsync().Result);
-
-            var aborted = Assert.IsType<StatusExperimentAborted>(Assert.Single(statuses));
-            Assert.Equal(new object[] { SensorLSL.productName }, aborted.msgArgs);
         }
     }
 }

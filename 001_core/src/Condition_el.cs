@@ -71,7 +71,7 @@ class EventValueCondition : Condition
     }
 
     [MethodImpl(MethodImplOptions.NoInlining)]
-    public override string __nb6d94d6bc7a810daba3a34ca()
+    public override string ToString()
     {
 
         return "CondSelectedNode()";

@@ -8,6 +8,12 @@ using Windows.Media.MediaProperties;
 class MediaEncodingInfo
 {
     private IMediaEncodingProperties encoding;
+
+    public MediaEncodingInfo(IMediaEncodingProperties encoding)
+    {
+        this.encoding = encoding;
+    }
+
     public uint Width
     {
         get

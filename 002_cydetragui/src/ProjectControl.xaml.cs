@@ -45,7 +45,7 @@ namespace cydetra.gui
             set { SetValue(ProjectNameProperty, value); }            
         }
 
-        public readonly DependencyProperty ProjectNameProperty =
+        public static readonly DependencyProperty ProjectNameProperty =
             DependencyProperty.Register("ProjectNameBinding", typeof(string), typeof(ProjectControl),
                 new FrameworkPropertyMetadata(null)
         );

@@ -17,6 +17,7 @@ using core.settings;
 using core.project;
 using core.sensors;
 using core.diagnostics;
+using core.util;
 
 namespace cydetra.gui
 {

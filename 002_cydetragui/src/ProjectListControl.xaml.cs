@@ -5,8 +5,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 
-using Microsoft.Toolkit.Wpf.UI.Controls;
-
 using core.engine;
 using core.diagnostics;
 using core.project;
@@ -15,7 +13,6 @@ using core.settings;
 using Window = System.Windows.Window;
 
 using cydetra.gui.windows;
-using cydetra.gui.dialogs;
 
 
 namespace cydetra.gui
@@ -160,7 +157,7 @@ namespace cydetra.gui
 
         private void focus(int index)
         {
-            if(index >= 0 && _projectSummaryList[index].Focusable == true)
+            if(index >= 0 && index < _projectSummaryList.Count && _projectSummaryList[index].Focusable == true)
             {
                 _projectSummaryList[index].Focus();
             }
@@ -261,6 +258,12 @@ namespace cydetra.gui
                 }
             }
 
+            if (newExperimentSetup.nodes.Count == 3)
+            {
+                // no eye tracker node: start leads straight to the stimulus
+                newExperimentSetup.connect(newExperimentSetup.nodes[0], 0, newExperimentSetup.nodes[2]);
+            }
+
             newExperimentSetup.connect(newExperimentSetup.nodes[2], 0, newExperimentSetup.nodes[1]);
 
             newProject.addExperiment(newExperimentSetup);
@@ -288,6 +291,16 @@ namespace cydetra.gui
 
         private void onKeyDown(object sender, KeyEventArgs e)
         {
+            // no tiles (unlicensed, no projects): nothing to move to, open, delete or rename
+            if (_projectSummaryList.Count == 0)
+            {
+                return;
+            }
+            // the list may have got shorter since the last key (project deleted)
+            if (_focusIndex >= _projectSummaryList.Count)
+            {
+                _focusIndex = _projectSummaryList.Count - 1;
+            }
             if (_focusIndex < 0)
             {
                 _focusIndex = 0;
@@ -437,8 +450,8 @@ namespace cydetra.gui
                     {
                         return;
                     }
-                    // add new project        
-                    if (Keyboard.IsKeyDown(Key.LeftCtrl) || Keyboard.IsKeyDown(Key.RightCtrl))
+                    // add new project (licensed only, as the add tile)
+                    if ((Keyboard.IsKeyDown(Key.LeftCtrl) || Keyboard.IsKeyDown(Key.RightCtrl)) && ApplicationEngine.instance.isLicensed())
                     {
                         addNewExperiment();
                     }

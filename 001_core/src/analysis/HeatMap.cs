@@ -24,6 +24,23 @@ public class HeatMap
     double[] temp;
     
     
+    // kernelSize is odd (2 * kernelRadius + 1). The box filter needs a zero border of kernelRadius around the field;
+    // a padding of FilterIterations * kernelRadius keeps the blur of points near the edges from being clipped.
+    public HeatMap( int width, int height, int kernelSize )
+    {
+        this.width = width;
+        this.height = height;
+        this.kernelSize = kernelSize;
+        kernelRadius = kernelSize / 2;
+        padding = FilterIterations * kernelRadius;
+        paddedWidth = width + 2 * padding;
+        paddedHeight = height + 2 * padding;
+        values = new long[ width * height ];
+        filtered = new double[ paddedWidth * paddedHeight ];
+        temp = new double[ paddedWidth * paddedHeight ];
+    }
+    
+    
     [System.Runtime.CompilerServices.MethodImpl( System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
     public void add( core.vecmath.Point2i position, long value )
     {

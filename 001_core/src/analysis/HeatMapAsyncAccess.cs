@@ -156,14 +156,14 @@ namespace core.analysis
                             if (!point.isActive)
                             {
                                 point.isActive = true;
-                                heatMap.add(point.position, point.duration);
+                                heatMap.add(point.position, point.duration.Value);
                                 changed = true;
                             }
                         }
                         else if (point.isActive)
                         {
                             point.isActive = false;
-                            heatMap.erase(point.position, point.duration);
+                            heatMap.erase(point.position, point.duration.Value);
                             changed = true;
                         }
                     }

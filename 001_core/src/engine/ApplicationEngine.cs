@@ -1,21 +1,13 @@
 using System;
 using System.Collections.Concurrent;
 using System.Windows;
-using core.error;
-using core.exception;
 using core.input;
 using core.licenses;
-using core.licenses.LicensingProtocol;
-using core.player;
+using static core.licenses.LicensingProtocol;
 using core.project;
-using core.properties;
+using Settings = core.settings;
 using core.settings;
-using core.storage;
-using core.store;
 using core.util;
-using ELCsApi;
-using ELCsApi.Communication;
-using ELCsApi.Logger;
 
 namespace core.engine
 {

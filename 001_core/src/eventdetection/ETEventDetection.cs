@@ -38,7 +38,7 @@ namespace core.eventdetection
                     tEndUS = tEnd
                 });
             }
-            return new ETPreprocessedData(EyeEvents);
+            return new ETPreprocessedData(EyeEvents, new TimePointUS(eyeSampleLog.samples[eyeSampleLog.samples.Count - 1].timestampMicroSec));
         }
 
         public class EventParameters
@@ -174,12 +174,15 @@ namespace core.eventdetection
 
             var removed = fixations.Select(entry => false).ToList();
             var removedCount = 0;
-            if (parameter.RESTRICT_BASE_POINT_MOVEMENT)
+            for (var index = 0; index < fixations.Count; ++index)
             {
-                for (var index = 0; index < fixations.Count; ++index)
                 {
                     var segmentBegin = fixations[index].Item1;
                     var segmentEnd = fixations[index].Item2;
+                    var newBegin = segmentBegin;
+                    var newEnd = segmentEnd;
+                    if (parameter.RESTRICT_BASE_POINT_MOVEMENT)
+                    {
                     var center = (segmentEnd + segmentBegin) / 2;
                     while ((center < segmentEnd) && !isSampleValid(eyeTrackingLog.samples[center], useLeft, useRight))
                     {
@@ -220,7 +223,7 @@ namespace core.eventdetection
 
                     fixations[index] = new Tuple<int, int, Vector2d>(fixations[index].Item1, fixations[index].Item2, default(Vector2d));
 
-                    var newBegin = center;
+                    newBegin = center;
                     while (newBegin > segmentBegin)
                     {
                         var previous = eyeTrackingLog.samples[newBegin - 1];
@@ -241,7 +244,7 @@ namespace core.eventdetection
                         newBegin = newBegin - 1;
                     }
 
-                    var newEnd = center;
+                    newEnd = center;
                     while (newEnd < segmentEnd)
                     {
                         var current = eyeTrackingLog.samples[newEnd];
@@ -260,6 +263,7 @@ namespace core.eventdetection
                         }
 
                         newEnd = newEnd + 1;
+                    }
                     }
 
                     var sum = default(Vector2d);

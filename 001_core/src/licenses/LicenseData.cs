@@ -7,7 +7,6 @@ using System.Runtime.Serialization.Formatters.Binary;
 using System.Runtime.CompilerServices;
 using System.IO;
 using core.exceptions;
-using core.cloud;
 
 namespace core.licenses
 {

@@ -1,8 +1,5 @@
-using core.experiment;
-using core.security;
 using System.IO;
 
-using ELCSharedTypes;
 using core.util;
 using System.Windows;
 

@@ -1,6 +1,6 @@
 using core.diagnostics;
 using core.util;
-using LicensingProtocol;
+using static core.licenses.LicensingProtocol;
 using System;
 using System.Runtime.CompilerServices;
 using System.Threading.Tasks;
@@ -10,13 +10,13 @@ namespace core.licenses
 	public class LicenseValidationVerification
 	{
 		private readonly LicenseFileUtil _licenseFileUtil;
-		private readonly LicensingProtocol.LicensingProtocol _licensingProtocol;
+		private readonly LicensingProtocol _licensingProtocol;
 
 		public event EventHandler<LicenseStatus> licenseChanged;
 
 		public event EventHandler<bool> synchronizing;
 
-		public LicenseValidationVerification(LicensingProtocol.LicensingProtocol licensingProtocol, string licenseFilePath)
+		public LicenseValidationVerification(LicensingProtocol licensingProtocol, string licenseFilePath)
 		{
 			_licensingProtocol = licensingProtocol;
 			_licenseFileUtil = new LicenseFileUtil(licenseFilePath);

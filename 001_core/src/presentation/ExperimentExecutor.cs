@@ -176,10 +176,10 @@ namespace core.presentation
 				RecordingSetup.SubscribeStatus(sensors, this.onSensorStatusChanged);
 				this.executeGraph();
 			}
-			catch (Exception ex) {
+			catch (Exception e) {
 				// The graph interpretation failed somewhere and the executor can do nothing but abort the run.
-				if ( !(ex is ExecutionAbortException) ) {
-					Logging.error(this, LogTag.Exception, "Experiment run failed: " + ex.ToString());
+				if ( !(e is ExecutionAbortException) ) {
+					Logging.error(this, LogTag.Exception, "Experiment run failed: " + e.ToString());
 					this.EmitExperimentStatus( new StatusExperimentAborted(Tx.t["Experiment run failed"]) );
 				}
 				this.finalizeTimersNoExcept();

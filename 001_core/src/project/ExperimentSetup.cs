@@ -60,6 +60,8 @@ namespace core.project {
         List<Connection> connectionsInternal;
         public IReadOnlyList<Connection> connections { get { return connectionsInternal.AsReadOnly(); } }
         static readonly int serializerSchemaVersion = 3;
+        // Magic id at the start of legacy (version 0) binary setup.cns files; its value is not part of this code base.
+        public const string FILE_ID = "info.experiment.FILE_ID";
         [DataMember(Name = "SerializedRevision", IsRequired = true)]
         int serializedWithRevision;
 
@@ -388,6 +390,8 @@ namespace core.project {
             ExperimentSetup result = new ExperimentSetup(parentProject);
             result.updateFromV2(v2);
             result.initProject(parentProject, file);
+            if (v2.frozen)
+                Assert.assert(result.freezeVersion(), "uh?");
             result.touchedInternal = true;
             return result;
         }
@@ -458,8 +462,6 @@ namespace core.project {
             connectionsInternal = v2.connections;
             usedSensors = v2.usedSensors;
             guid = v2.guid;
-            if (v2.frozen)
-                Assert.assert(freezeVersion(), "uh?");
             touchedInternal = true;
         }
     }

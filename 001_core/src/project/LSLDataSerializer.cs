@@ -67,7 +67,7 @@ namespace core.project {
 			header += Convert.ToInt64(sample.time.TotalMilliseconds * 1000d);
 			header += ";";
 			
-			header += sample.lslTime.ToString("F8");
+			header += sample.lslTime.ToString("F8", CultureInfo.InvariantCulture);
 			header += ";";
 		
 			header += formatInt(sample.epoch);
@@ -116,7 +116,7 @@ namespace core.project {
 				if (n.EndsWith("_internal"))
 				{
 					isInternal = true;
-					n = n[..^2];
+					n = n[..^"_internal".Length];
 				}
 				ret = EventSample.Load(d, n, cid, v, key, value, isInternal);
 			} catch {
@@ -136,7 +136,6 @@ namespace core.project {
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		private static core.sensors.LSLSample loadLSLSampleLinev3v1(string[] lineSplits, int channels) {
-			DateTime lsltime;
 			int i = 0;
 			double c;
 			int j = 0;
@@ -144,17 +143,15 @@ namespace core.project {
 			var tag = _tag;
 			
 			var s = new core.sensors.LSLSample();
-			var d = new TimePointUS(long.Parse(lineSplits[0]));
+			var d = new TimePointUS(long.Parse(lineSplits[1]));
 			s.time = (TimeSpan)(d - TimePointUS.ZERO);
 
-			if (DateTime.TryParse(lineSplits[lineSplits.Length - 1], out lsltime)) {
-				s.lslTime = Convert.ToDouble(lsltime.Ticks);
-			}
-			s.epoch = Convert.ToInt32(lineSplits[6]);
+			s.lslTime = double.Parse(lineSplits[2], CultureInfo.InvariantCulture);
+			s.epoch = Convert.ToInt32(lineSplits[3]);
 
 			if (tag == LSLDataSerializer.LSLTag.Internal) {
 				for (i = 0; i < channels; i++) {
-					if (double.TryParse(lineSplits[7 + i], out c)) {
+					if (double.TryParse(lineSplits[4 + i], NumberStyles.Float, CultureInfo.InvariantCulture, out c)) {
 						s.samples.Add(c);
 					} else {
 						s.samples.Add(0d);
@@ -162,7 +159,7 @@ namespace core.project {
 				}
 			} else if (tag == LSLTag.OpenBCI) {
 				for (i = 0; i < channels; i++) {
-					if (double.TryParse(lineSplits[7 + i], out c)) {
+					if (double.TryParse(lineSplits[4 + i], NumberStyles.Float, CultureInfo.InvariantCulture, out c)) {
 						s.samples.Add(c);
 					} else {
 						s.samples.Add(0d);
@@ -174,10 +171,8 @@ namespace core.project {
 			}
 
 			for (j = 0; j < 3; j++) {
-				if (double.TryParse(lineSplits[7 + channels + j], out c)) {
+				if (4 + channels + j < lineSplits.Length && double.TryParse(lineSplits[4 + channels + j], NumberStyles.Float, CultureInfo.InvariantCulture, out c)) {
 					s.samples.Add(c);
-				} else {
-					s.samples.Add(0d);
 				}
 			}
 			return s;
@@ -207,15 +202,21 @@ namespace core.project {
 					if (lineSplits == null) {
 						var line = recordingReader.ReadLine();
 						if (line == null) {
-							throw new InvalidDataException("Unexpected end of recording");
+							return true;
 						}
 						lineSplits = line.Split(';');
 					}
 					
 					textLine = lineSplits[0];
 					if (textLine == "E") {
+						string[] time = recordingReader.ReadLine().Split(';');
+						string[] node = recordingReader.ReadLine().Split(';');
+						string keyValue = recordingReader.ReadLine();
+						string[] type = recordingReader.ReadLine().Split(';');
+						int bar = keyValue.IndexOf('|');
+						lineSplits = new[] { time[0], type[1] == "internal" ? type[0] + "_internal" : type[0], node[0], node[1], keyValue[..bar], keyValue[(bar + 1)..^1] };
 						eventSample = loadEventSampleLinev3(lineSplits, version, experiment);
-						recording.eyeTrackingData.nodes.Add(eventSample);
+						recording.lslData.nodes.Add(eventSample);
 						lineSplits = null;
 					} else if (textLine == "S") {
 						if (lslTag == LSLTag.Internal || lslTag == LSLTag.OpenBCI) {
@@ -226,15 +227,9 @@ namespace core.project {
 
 						recording.lslData.samples.Add(lslsample);
 						lineSplits = null;
-					} else if (textLine == "LSL") {
-						string[] vv = recordingReader.ReadLine().Split(';', StringSplitOptions.None);
-						version = int.Parse(vv[1]);
-						var length = vv.Length;
-						if (length > 2)
-						{
-							var egg = int.Parse(vv[2]);
-							lslTag = egg == 0 ? LSLTag.OpenBCI : LSLTag.Internal;
-						}
+					} else if (textLine.StartsWith("CGLSL")) {
+						version = int.Parse(textLine.Substring(5));
+						lslTag = Enum.Parse<LSLTag>(lineSplits[1]);
 						
 						lineSplits = null;
 					} else if (textLine == "EOF") {

@@ -65,6 +65,7 @@ namespace core.project
         /// </summary>
         public virtual long intID { get { return _uid; } set { _uid = value; } }
         public virtual string name { get { return _name; } set { _name = value; } }
+        public virtual string displayName { get { return name ?? GetType().Name; } }
         public virtual Guid? associatedRandomizerID { get { return _assocRandomizer; } set { _assocRandomizer = value; } }
         public virtual int numSignals { get { return _numSignals; } protected set { _numSignals = value; } }
 
@@ -131,7 +132,7 @@ namespace core.project
             newNode.associatedRandomizerID = null;
 
             u::Assert.assert(newNode.id != Guid.Empty);
-            u::Assert.assert(newNode.id == id);
+            u::Assert.assert(newNode.id != id);
 
             return newNode;
         }

@@ -10,6 +10,7 @@ namespace core.project
     [DataContract(Namespace = "braralio")]
     public class NodeEnd : Node
     {
+        public NodeEnd() : base("End") { }
 
         public override void initProject(Project p) { }
 

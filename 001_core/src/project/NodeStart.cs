@@ -10,6 +10,7 @@ namespace core.project
     [DataContract(Namespace = "braralio")]
     public class NodeStart : Node
     {
+        public NodeStart() : base("Start") { }
 
         public override void initProject(Project p) { }
 

@@ -256,7 +256,7 @@ namespace core.project
 
 			if (content.resource != null)
 			{
-				this._project.resources.add(content.resource);
+				this._project.resources.AddResource(content.resource);
 			}
 
 			this.updateStimulusStateFor(content);

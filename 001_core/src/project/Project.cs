@@ -243,6 +243,7 @@ namespace core.project
             ws.Encoding = Encoding.UTF8;
             try
             {
+                Directory.CreateDirectory(Path.GetDirectoryName(destination));
                 XmlWriter res = XmlWriter.Create(destination, ws);
                 try
                 {
@@ -284,7 +285,7 @@ namespace core.project
 
         public static Project deserialize(string projectDir)
         {
-            byte[] projectData = File.ReadAllBytes(Serializer.PROJECT_PATH + projectDir + projectFile);
+            byte[] projectData = File.ReadAllBytes(Serializer.getFullPath(projectDir + projectFile));
             MemoryStream srs = new MemoryStream(projectData);
             SchemaInfo info;
             try

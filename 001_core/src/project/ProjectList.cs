@@ -34,9 +34,9 @@ namespace core.project {
             if (currIndex != projectIndex) {
                 if (0 <= currIndex)
                     projList[currIndex].unload();
+                Serializer.loadExperiments(projList[projectIndex]);
                 if(projList[projectIndex].experimentSetup == null)
                     throw new Exception(Tx.t["load.exception.general"]);
-                Serializer.loadExperiments(projList[projectIndex]);
                 currIndex = projectIndex;
                 eventSelectedProjectChanged?.Invoke(this, null);
             }

@@ -3,7 +3,6 @@ using core;
 using core.vecmath;
 using core.diagnostics;
 using core.util;
-using core.data;
 using core.sensors;
 
 using System;
@@ -133,7 +132,7 @@ public class ProjectLoaderVersion0 {
 						var top = br.ReadDouble();
 						var right = br.ReadDouble();
 						var bottom = br.ReadDouble();
-						var rect = new Rect2d(left, top, right, bottom);
+						var rect = new Rect2d(left, top, right - left, bottom - top);
 
 						var width = br.ReadDouble();
 						var height = br.ReadDouble();

@@ -1,4 +1,3 @@
-using core.data;
 using core.diagnostics;
 using core.util;
 using System;

@@ -48,10 +48,10 @@ public class RawDataSerializer {
     }
 
     public static void reWriteRawData(Recording recording, ExperimentSetup experiment, DirectoryInfo recordingDir) {
-        using (var file = File.AppendText(Path.Combine(recordingDir.FullName, "rawdata.csv"))) {
+        using (var file = File.CreateText(Path.Combine(recordingDir.FullName, "rawdata.csv"))) {
             DataEL data = recording.eyeTrackingData;
-            TimePointUS nodesTime = data.nodes[0].timestamp;
-            TimePointUS samplesTime = new TimePointUS(data.samples[0].timestampMicroSec);
+            TimePointUS nodesTime = TimePointUS.MAX_VALUE;
+            TimePointUS samplesTime = TimePointUS.MAX_VALUE;
             int nodesIndex = 0;
             int samplesIndex = 0;
             writeRawDataHeader(file);
@@ -110,7 +110,7 @@ public class RawDataSerializer {
             var isInternal = false;
             if(type.EndsWith("_internal")) {
                 isInternal = true;
-                type = type.Substring(0, type.Length - 2);
+                type = type.Substring(0, type.Length - "_internal".Length);
             }
             result = EventSample.Load(timestamp, type, nodeid, nodeversion, key, value, isInternal);
         } catch {

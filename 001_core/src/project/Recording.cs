@@ -1,5 +1,3 @@
-using core.biometrics.emotional;
-using core.eyetracking;
 using core.eventdetection;
 using core.sensors;
 using core.util;
@@ -35,6 +33,10 @@ namespace core.project
       get { return _id; }
       private set { _id = value; }
     }
+
+    public string name => Name;
+
+    public int id => Id;
 
     public string directory
     {
@@ -168,6 +170,30 @@ namespace core.project
         get { return _sample_count; }
         private set { _sample_count = value; }
       }
+
+      public Formatted(Recording r)
+      {
+        Name = r.Name;
+        Date = r.recordDate.ToString();
+        invariantDate = r.recordDate.ToString(System.Globalization.CultureInfo.InvariantCulture);
+        duration = r.duration.ToString();
+        version = r.version.ToString();
+        if (r.eyeTrackingData != null)
+        {
+          StimulusPlane plane = r.eyeTrackingData.stimulusPlane;
+          resolutionX = plane.resolutionX.ToString();
+          resolutionY = plane.resolutionY.ToString();
+          resolution = resolutionX + "x" + resolutionY;
+          monitorSize = plane.monitorSizeInch.ToString("F1");
+          samplingRate = r.eyeTrackingData.frameRate.ToString();
+          sampleCount = r.eyeTrackingData.samples.Count.ToString();
+        }
+        else if (r.lslData != null)
+        {
+          samplingRate = r.lslData.samplingRate.ToString();
+          sampleCount = r.lslData.samples.Count.ToString();
+        }
+      }
     }
 
     public Formatted formatted
@@ -234,14 +260,14 @@ namespace core.project
             for (; i < events.Count; i++)
             {
               s = events[i] as EventSampleNode;
-              if ((s != null) && (s.nodeID == node.id))
+              if ((s != null) && (s.nodeID != node.id))
               {
                 end = events[i].timestamp;
                 break;
               }
             }
 
-            if (i >= events.Count - 1)
+            if (i >= events.Count)
             {
               end = preprocessedData.endUS;
             }

@@ -108,7 +108,7 @@ namespace core.project {
                     if (!recording.isSerialized) {
                         saveRecording(recording, recordingsDirectory.FullName);
                     }
-                    if (!RawDataSerializer.loadRawData(recording, project.experimentSetup, directoryInfo)) {
+                    if (recording.eyeTrackingData != null && !RawDataSerializer.loadRawData(recording, project.experimentSetup, directoryInfo)) {
                         RawDataSerializer.reWriteRawData(recording, project.experimentSetup, directoryInfo);
                     }
                     if (recording.lslData != null) {

@@ -19,6 +19,12 @@ namespace core.project
     #endregion
 
     #region methods
+    public Resource(string hash, string projectRelPath)
+    {
+      Hash = hash;
+      this.projectRelPath = projectRelPath;
+    }
+
     public Resource clone()
     {
       return new Resource(Hash, projectRelPath);

@@ -78,7 +78,7 @@ string propertyName = "") => this.PropertyChanged?.Invoke(sender: this, e: new S
             MediaEncodingInfo preview_preferred_resolution = null;
             try
             {
-                resolutions_all = this.mediaCapture.VideoDeviceController.GetAvailableMediaStreamProperties(streamType: Windows.Media.Capture.MediaStreamType.VideoRecord).Select(selector: a => new MediaEncodingInfo(a));
+                resolutions_all = this.mediaCapture.VideoDeviceController.GetAvailableMediaStreamProperties(mediaStreamType: Windows.Media.Capture.MediaStreamType.VideoRecord).Select(selector: a => new MediaEncodingInfo(a));
                 preview_preferred_resolution = new MediaEncodingInfo(this.mediaCapture.VideoDeviceController.GetMediaStreamProperties(mediaStreamType: Windows.Media.Capture.MediaStreamType.VideoPreview));
             }
             catch (Exception e)

@@ -1,5 +1,4 @@
 using core.diagnostics;
-using core.project.template;
 using core.system;
 using core.util;
 using System;

@@ -9,14 +9,11 @@ using System.Windows.Controls;
 using System.Windows.Documents;
 using System.Windows.Shapes;
 using System.Runtime.Serialization;
-using ELCsApi;
 using System.Xml.Serialization;
 
 using core.util;
 using core.vecmath;
 using core.presentation;
-using core.project.execution.set;
-using core.stats.kpi;
 
 using SysPoint = System.Windows.Point;
 using System.Runtime.CompilerServices;
@@ -30,6 +27,15 @@ namespace core.project
         public IReadOnlyList<(string, string)> answers { get { return _answers.AsReadOnly(); } }
         private static readonly string CHECKED = "Checked";
         private static readonly string UNCHECKED = "Unchecked";
+
+        public StimulusContentQuestion(Rect2d rect, int questionID, byte[] rawRTFData, List<(string, string)> answers) : base(rawRTFData)
+        {
+            this.rect = rect;
+            scale = new SysPoint(1, 1);
+            _answers = answers ?? new List<(string, string)>();
+            if (questionID >= 0)
+                name = "Question " + questionID;
+        }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static StimulusContentQuestion createInitial(Rect2d rect, int questionID)
@@ -236,6 +242,14 @@ namespace core.project
         public override bool? overrideResizable { get { return true; } }
 
         public object kpiElement; // not saved on disk
+
+        public StimulusContentAoi(Rect2d rect, int aoiID)
+        {
+            this.rect = rect;
+            init();
+            if (aoiID >= 0)
+                name = "AOI " + aoiID;
+        }
 
         [OnDeserializing]
         private void beforeDeserialize(StreamingContext _)

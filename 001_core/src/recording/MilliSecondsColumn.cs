@@ -8,7 +8,7 @@ namespace core.recording
 {
     public class MilliSecondsColumn : NumberColumn
     {
-        public MilliSecondsColumn(string str) : base(str, 3) {
+        public MilliSecondsColumn(string str, System.Globalization.CultureInfo culture = null) : base(str, 3, culture) {
         }
         
         public override string format(object? value) {

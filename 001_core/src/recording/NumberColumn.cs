@@ -9,8 +9,8 @@ namespace core.recording
     {
         private NumberFormatInfo format_info;
         
-        public NumberColumn(string str, int decimals = 0) : base(str) {
-            format_info = (NumberFormatInfo)CultureInfo.CurrentCulture.NumberFormat.Clone();
+        public NumberColumn(string str, int decimals = 0, CultureInfo culture = null) : base(str) {
+            format_info = (NumberFormatInfo)(culture ?? CultureInfo.CurrentCulture).NumberFormat.Clone();
             format_info.NumberDecimalDigits = decimals;
         }
         

@@ -18,11 +18,11 @@ namespace core.recording
             {
                 return false;
             }
-            if (extension == ".xlsx")
+            if (extension.Equals(".xlsx", System.StringComparison.OrdinalIgnoreCase))
             {
                 return true;
             }
-            return extension == ".csv";
+            return extension.Equals(".csv", System.StringComparison.OrdinalIgnoreCase);
         }
 
         /// <summary>

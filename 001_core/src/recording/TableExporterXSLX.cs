@@ -24,7 +24,7 @@ namespace core.recording
         private static readonly int ColumnPadding = 2;
         private static readonly double MaxDigitWidth = 7d;
 
-        public TableExporterXSLX(string outputFilePath, bool includeHeader)
+        public TableExporterXSLX(string outputFilePath, bool includeHeader) : base(System.Globalization.CultureInfo.InvariantCulture)
         {
             _rowIndex = 1u;
             _columnLengths = new Dictionary<int, int>();
@@ -82,13 +82,20 @@ namespace core.recording
             {
                 Id = this._document.WorkbookPart.GetIdOfPart(worksheetPart),
                 SheetId = 1u,
-                Name = Path.GetFileNameWithoutExtension(outputFilePath)
+                Name = sheetName(Path.GetFileNameWithoutExtension(outputFilePath))
             };
             sheets.Append(new OpenXmlElement[]
                         {
                             sheet
                         });
             this._workbook.Save();
+        }
+
+        /// <summary> Excel refuses sheet names longer than 31 characters, with []:*?/\ or with an apostrophe at either end. </summary>
+        private static string sheetName(string name)
+        {
+            name = string.Concat(name.Split('[', ']', ':', '*', '?', '/', '\\'));
+            return name.Substring(0, Math.Min(name.Length, 31)).Trim('\'');
         }
 
         private void writeHeader()
@@ -145,7 +152,8 @@ namespace core.recording
                 {
                     CellReference = columnIndex + _rowIndex.ToString()
                 };
-                c.CellValue = new CellValue(cellValue);
+                if (cellValue.Length != 0) // an empty value is no number
+                    c.CellValue = new CellValue(cellValue);
                 c.DataType = _columns[i].getDataType();
 
                 // Calc Length of entry for column width calculation

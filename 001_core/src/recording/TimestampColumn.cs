@@ -7,7 +7,7 @@ using System;
 
 namespace core.recording {
     public class TimestampColumn : NumberColumn {
-        public TimestampColumn(string name) : base(name, 0) {
+        public TimestampColumn(string name, System.Globalization.CultureInfo culture = null) : base(name, 0, culture) {
         }
         public override string format(object value)
         {

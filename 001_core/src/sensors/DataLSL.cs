@@ -27,7 +27,7 @@ namespace core.sensors
     public class LSLSample
     {
         public TimeSpan time;
-        public TimeSpan lslTime;
+        public double lslTime;
         public int epoch;
         public List<double> samples;
 

@@ -112,7 +112,7 @@ namespace core.sensors
 					LSLSample sample = new LSLSample
 					{
 						time = TimeSpan.FromSeconds(timestamp) - clockOffset + headsetTimeOffset,
-						lslTime = TimeSpan.FromSeconds(timestamp),
+						lslTime = timestamp,
 						epoch = sampleCount++ % 256,
 						samples = buffer.ToList()
 					};

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Runtime.Serialization;
 using core.util;
+using static core.util.TunedInvariant;
 
 namespace core.settings {
     [DataContract (Namespace = "braralio")]
@@ -35,7 +36,7 @@ namespace core.settings {
                 int before = index;
                 
                 Predicate<string> predicate = new Predicate<string> (
-                        (string key) => equal (key, value)
+                        (string key) => string.Equals (key, value)
                     );
                 
                 index = (null == value)
@@ -94,7 +95,7 @@ namespace core.settings {
             int selection;
             
             Predicate<string> predicate = new Predicate<string> (
-                    (string key) => equal (key, value)
+                    (string key) => string.Equals (key, value)
                 );
             
             if (null == keys) {

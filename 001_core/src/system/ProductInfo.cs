@@ -31,9 +31,10 @@ namespace core.system
             companyNameExLegal = companyName.Replace(Strings.legal, String.Empty);
 
             revision = Assembly.GetName().Version.Revision;
+            year = File.GetLastWriteTimeUtc(Assembly.Location).Year;
 
             versionAndRevisionStr = String.Format(Strings.appVersionReviFmt, versionStr, revision);
-            executableFilePath = Path.Combine(Assembly.Location, Strings.exeFileName);
+            executableFilePath = Path.Combine(Path.GetDirectoryName(Assembly.Location), Strings.exeFileName);
            
             localAppDir = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), companyNameExLegal, productName);
             commonAppDir = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), companyNameExLegal, productName);
@@ -45,6 +46,9 @@ namespace core.system
         public static string copyRight{ get{ return FileVersionInfo.LegalCopyright; } }
 
         public static readonly int revision;
+
+        // year the program was built
+        public static readonly int year;
 
         public static string versionStr
         {

@@ -6,12 +6,12 @@ namespace core.util
 {
     public class AgingSet<T>
     {
-        private Dictionary<TimePointUS, T> s;
+        private List<KeyValuePair<TimePointUS, T>> s;
         private DurationUS m_lifeSpan;
 
         public AgingSet(DurationUS lifeSpan)
         {
-            s = new Dictionary<TimePointUS, T>();
+            s = new List<KeyValuePair<TimePointUS, T>>();
             m_lifeSpan = lifeSpan;
         }
 
@@ -20,7 +20,7 @@ namespace core.util
         public void add(T value, TimePointUS? timepoint = null)
         {
             TimePointUS tp = timepoint.GetValueOrDefault(TimePointUS.nowUnixUTC);
-            s.Add(tp, value);
+            s.Add(new KeyValuePair<TimePointUS, T>(tp, value));
         }
 
         public List<T> get(bool cleaned=true)
@@ -34,8 +34,7 @@ namespace core.util
         public void clean()
         {
             TimePointUS now = TimePointUS.nowUnixUTC;
-            foreach ( TimePointUS k in s.Where(a=>a.Key < (now-m_lifeSpan)).Select(a=>a.Key).ToList() )
-                s.Remove(k);
+            s.RemoveAll(a => a.Key < (now-m_lifeSpan));
         }
     }
 }

@@ -4,7 +4,7 @@ using System.Text;
 using System.Security.Cryptography;
 using System.IO;
 using System.Windows;
-using SystemUtil;
+using static core.util.SystemUtil;
 using core.system;
 
 namespace core.util

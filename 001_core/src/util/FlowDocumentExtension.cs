@@ -7,7 +7,6 @@ using System.Windows.Documents;
 using System.Windows.Documents.Serialization;
 using System.IO;
 using System.IO.Packaging;
-using core.winform;
 using System.Runtime.CompilerServices;
 
 namespace core.util

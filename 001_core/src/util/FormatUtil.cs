@@ -26,7 +26,12 @@ namespace core.util
             return toReturn;
         }
 
-        public static DateTime? parseDateOptional(string dateTimeString)
+        public static int parseInt(this string intString)
+        {
+            return int.Parse(intString, System.Globalization.CultureInfo.InvariantCulture);
+        }
+
+        public static DateTime? parseDateOptional(this string dateTimeString)
         {
 
             DateTime? toReturn;

@@ -7,7 +7,7 @@
  */
 using System;
 using System.Runtime.CompilerServices;
-using static core.reflection.Module1;
+using static core.Module1;
 using static System.Math;
 using System.Windows;
 

@@ -1,7 +1,6 @@
 using cydetra.gui.design;
 using cydetra.gui.project;
 using cydetra.gui.stimulus;
-using ELCsApi;
 using System.Collections.Generic;
 using System;
 using core;

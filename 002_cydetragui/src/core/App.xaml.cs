@@ -40,6 +40,9 @@ namespace core
 
         protected override void OnStartup(StartupEventArgs e)
         {
+            // Core texts (Tx) are translated by the GUI's translation source from here on.
+            Tx.setSource(key => cydetra.localization.Tr.t[key]);
+
             // Prevent multiple instances.
             Mutex singleInstanceMutex = aquireSingletonMutex();
             if (singleInstanceMutex == null)
@@ -108,7 +111,7 @@ namespace core
             catch (AbandonedMutexException) {}
             catch
             {
-                singleInstanceMutex.Dispose();
+                singleInstanceMutex?.Dispose();
                 return null;
             }
             return singleInstanceMutex;

@@ -3,7 +3,6 @@ using System.Windows;
 using core;
 using core.util;
 using core.project;
-using core.cultures;
 
 
 namespace cydetra.gui.design {

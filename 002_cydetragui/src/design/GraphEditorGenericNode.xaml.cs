@@ -13,7 +13,6 @@ using System.Windows.Input;
 using System.Windows.Media;
 using core.diagnostics;
 using core.util;
-using cydetra.graph;
 
 namespace cydetra.gui.design
 {

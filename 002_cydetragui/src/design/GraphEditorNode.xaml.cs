@@ -11,12 +11,10 @@ using core.util;
 using core.project;
 
 using cydetra;
-using cydetra.util;
 using cydetra.gui.util;
 
 using core.diagnostics;
 
-using SharpDX.DXGI;
 using System.Windows.Documents;
 
 

@@ -1,5 +1,4 @@
 using core.settings;
-using core.ui;
 
 using System;
 using System.Windows;

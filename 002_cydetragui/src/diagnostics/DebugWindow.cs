@@ -5,7 +5,7 @@
  * it and queued to the UI dispatcher. Closing only hides the window and stops further messages
  * from being queued.
  */
-using cydetra.core.diagnostics;
+using core.diagnostics;
 using cydetra.gui.project;
 using System;
 using System.Windows;

@@ -5,7 +5,7 @@
  */
 using core.engine;
 using core.licenses;
-using core.licenses.LicensingProtocol;
+using static core.licenses.LicensingProtocol;
 using core.util;
 using cydetra.gui.menu;
 using System;

@@ -4,10 +4,9 @@
  * it for a chosen display, status changes are passed through to it, and stopAsync disables it and
  * then clears the status text.
  */
-using cydetra.core;
-using cydetra.core.presentation;
-using cydetra.core.sensors;
-using cydetra.core.settings;
+using core.presentation;
+using core.sensors;
+using core.settings;
 using cydetra.gui.windows;
 using System;
 using System.Threading.Tasks;

@@ -21,18 +21,13 @@ using cydetra.gui.design;
 using cydetra.gui.stimulus;
 using cydetra.gui.util;
 using core.engine;
-using API;
-using core.info;
 using core.diagnostics;
-using core.media;
 using System.Linq;
 using core.vecmath;
 using cydetra.gui.windows;
 using core.input;
 using Microsoft.Win32;
 using cydetra.localization;
-using core.sensor;
-using cydetra.gui.experiment;
 
 namespace cydetra.gui.project
 {

@@ -95,7 +95,7 @@ namespace cydetra.gui.recording
                     name = includeHeader ? "header" : "empty file";
                     break;
                 case 1:
-                    name = $"record '{selectedRecords[0].name}'";
+                    name = $"record '{selectedRecords[0].Name}'";
                     break;
                 default:
                     name = $"{selectedRecords.Count} records";

@@ -6,7 +6,6 @@ using core.project;
 using core.sensors;
 using core.util;
 using cydetra.gui.design;
-using cydetra.gui.main;
 
 using System.Windows;
 using System.Windows.Controls;

@@ -7,12 +7,11 @@
  * the sensor, and any change to the global app settings sets the display again.
  */
 using eyelogic;
-using cydetra.core;
-using cydetra.core.diagnostics;
-using cydetra.core.gui;
-using cydetra.core.project;
-using cydetra.core.sensors;
-using cydetra.core.settings;
+using core.diagnostics;
+using core.gui;
+using core.project;
+using core.sensors;
+using core.settings;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -6,12 +6,11 @@
  * unload, and in disable after every handler has been removed, it stops and disconnects the
  * sensor.
  */
-using cydetra.core;
-using cydetra.core.diagnostics;
-using cydetra.core.gui;
-using cydetra.core.project;
-using cydetra.core.sensors;
-using cydetra.core.settings;
+using core.diagnostics;
+using core.gui;
+using core.project;
+using core.sensors;
+using core.settings;
 using cydetra.gui.analysis;
 using System;
 using System.Timers;

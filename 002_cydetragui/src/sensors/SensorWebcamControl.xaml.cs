@@ -6,9 +6,8 @@
  * ELException from loading, starting or stopping is shown in the connected status with the other
  * two status labels cleared.
  */
-using cydetra.core;
-using cydetra.core.diagnostics;
-using cydetra.core.project;
+using core.diagnostics;
+using core.project;
 using cydetra.gui.project;
 using System;
 using System.Collections.Generic;

@@ -5,7 +5,6 @@
  * present. Reaching the end of the media drops back to Paused, and the next play restarts from
  * zero. Enabling lifts the parent to the top of its panel's z-order, and disabling restores it.
  */
-using core.util.logger;
 using core.vecmath;
 using cydetra.gui.design;
 

@@ -1,6 +1,5 @@
 using core.util;
 using core.vecmath;
-using core.world;
 using System;
 using System.Windows;
 using System.Windows.Controls;

@@ -26,7 +26,6 @@ using cydetra.gui.design;
 using cydetra.gui.presentation;
 using cydetra.gui.util;
 using Vector = System.Windows.Vector;
-using Duration = cydetra.gui.design.Duration;
 using System.Windows.Controls;
 using Point = System.Windows.Point;
 using Timer = System.Windows.Forms.Timer;

@@ -1,7 +1,6 @@
 using core.project;
 using core.project.update;
 using core.util;
-using braralio;
 using System.Collections.Generic;
 using System.Runtime.Serialization;
 

@@ -2,7 +2,6 @@ using core.project;
 using core.project.update;
 using core.sensors;
 using core.util;
-using braralio;
 using System;
 using System.Collections.Generic;
 using System.Linq;

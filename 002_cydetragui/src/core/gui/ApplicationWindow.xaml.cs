@@ -7,7 +7,6 @@
  * view. Closing the window in any way ends the whole application.
  */
 using core.engine;
-using core.gui.Shell;
 using core.licenses;
 using core.project;
 using core.util;
@@ -15,7 +14,6 @@ using core.settings;
 using core.system;
 using cydetra.gui;
 using cydetra.localization;
-using cydetra.gui.user;
 using cydetra.gui.menu;
 using cydetra.gui.design;
 using System;
@@ -25,9 +23,8 @@ using System.Windows;
 using System.Windows.Input;
 using cydetra.gui.project;
 using System.Windows.Controls;
-using core.engine.Jobs;
 using core.diagnostics;
-using core.ThreadUtil;
+using core.input;
 
 namespace core.gui
 {
@@ -138,6 +135,8 @@ namespace core.gui
             ApplicationEngine.instance.NotificationChangedEvent += onNotificationChanged;
             ApplicationEngine.instance.licensing.licenseChanged += onLicenseStatusChanged;
             ApplicationEngine.instance.licensing.synchronizing += mainMenu.onSynchronizingStarted;
+            // Commands that no control handles end here and are reported in the notification strip.
+            CydeTraCommands.registerDefaultEventHandlersWithRoot(this);
             // Projects are loaded into the engine before any panel is created.
             ApplicationEngine.instance.projectList = Serializer.loadProjects();
 

@@ -19,6 +19,7 @@ namespace core.gui
     {
         public enum StatusValue
         {
+            Undefined,
             CaptionClosed,
             ClosedClicked,
             RestartClicked
