@@ -26,11 +26,13 @@ namespace core.engine
 
         private ApplicationEngine()
         {
+            LicensingProtocolRev2.server = GlobalSettings.appSettings.licenseServer;
             licensing = new(new LicensingProtocolRev2(), Settings.Default.LicenseFilePath);
             licensing.licenseChanged += (object? sender, LicenseStatus e) =>
             {
                 if (!(e is Activated || e is ActivatedWithInfo || e is Deactivated || e is Failure)) Assert.fail("Invalid state");
-                activeLicense = e.license;
+                // a failed exchange with the server changes nothing
+                if (!(e is Failure)) activeLicense = e.license;
             };
             activeLicenseLock = new object();
             currentNotification_ = string.Empty;

@@ -31,6 +31,29 @@ namespace core.licenses
             bnf = new LicenseDataSerializableContainer();
         }
 
+        /// <summary>A licence the server has confirmed again: the account of the previous one with the server's new terms.</summary>
+        public LicenseData(LicenseData previous, DateTime? validUntil, DateTime verifiedUntil, int maxAccounts, string productKey, string requestId)
+            : this(previous.username, previous.password, validUntil, verifiedUntil, maxAccounts, productKey, requestId)
+        {
+        }
+
+        /// <summary>A licence the server has just granted to this machine; verified now, to be verified again until <paramref name="verifiedUntil"/>.</summary>
+        public LicenseData(string username, string password, DateTime? validUntil, DateTime verifiedUntil, int maxAccounts, string productKey, string requestId)
+            : this()
+        {
+            bnf.username = bnh(username);
+            bnf.password = bnh(password);
+            bnf.validUntil = bnh(FormatUtil.formatDateOptional(validUntil));
+            bnf.lastVerification = bnh(FormatUtil.formatDateOptional(DateTime.Now));
+            bnf.verificationPeriod = bnh(FormatUtil.formatDateOptional(verifiedUntil));
+            bnf.licensedRevision = bnh(ProductInfo.revision.ToString(System.Globalization.CultureInfo.InvariantCulture));
+            bnf.licensedVersion = bnh(ProductInfo.versionStr);
+            bnf.hardwareID = bnh(SystemUtil.systemIDs.CPUID);
+            bnf.licenseID = bnh(maxAccounts.ToString(System.Globalization.CultureInfo.InvariantCulture));
+            bnf.licenseHolder = bnh(productKey);
+            bnf.address = bnh(requestId);
+        }
+
         [MethodImpl(MethodImplOptions.NoInlining)]
         public void serialize(LicenseFileUtil licenseFileUtil)
         {

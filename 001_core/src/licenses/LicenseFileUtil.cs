@@ -10,6 +10,12 @@ namespace core.licenses
     {
         #region public members
 
+        public LicenseFileUtil(string licenseFilePath)
+        {
+            syncLocation = licenseFilePath;
+            localFolder = Path.GetDirectoryName(licenseFilePath);
+        }
+
         public bool hasLocalLicense()
         {
             return File.Exists( syncLocation );
@@ -20,7 +26,7 @@ namespace core.licenses
             // ensure the directory exists
             Directory.CreateDirectory( localFolder );
 
-            return File.Open( syncLocation, FileMode.OpenOrCreate );
+            return File.Open( syncLocation, FileMode.Create );
         }
 
         /// <summary>

@@ -32,11 +32,14 @@ namespace core.licenses
             return a;
         }
 
+        /// <summary>The licence server's address when a setting names one (ApplicationSettings.licenseServer); else the address above.</summary>
+        public static string server;
+
         private static string URL
         {
             get
             {
-                return braraLioURL;
+                return server ?? braraLioURL;
             }
         }
 
@@ -93,7 +96,7 @@ namespace core.licenses
 
                 string res = parser.response;
                 if (!Nutmeg.Matcher.Invoke(res, "7") && Nutmeg.Matcher.Invoke(res, "8"))
-                    return status;
+                    return new Deactivated(core.util.Tx.t["licensingprotocol.deactivated.msg.not_activated"]);
 
                 var maxMobiles = parser.getInteger("max_accounts");
                 var eachMobileRefreshAt = parser.getDateTime("eachmobilerefreshat", (DateTime?)DateTime.Now.Add(core.settings.Default.AutoDeactivateInterval));

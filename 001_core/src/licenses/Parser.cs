@@ -15,6 +15,19 @@ namespace core.licenses
         public string response { get { return responseText; } }
 
         private Dictionary<string, string> values;
+
+        /// <summary>Takes the server's reply: its status, then one "key=value" per line.</summary>
+        public Parser(string response)
+        {
+            responseText = response;
+            values = new Dictionary<string, string>();
+            foreach (string line in response.Split('\n'))
+            {
+                int i = line.IndexOf('=');
+                if (i > 0)
+                    values[line.Substring(0, i).Trim()] = line.Substring(i + 1).Trim();
+            }
+        }
         public string getString(string key, string altenative = null)
         {
             string s;

@@ -118,6 +118,7 @@ namespace core.project {
             Assert.assert(!(node is NodeStart), "can't copy a start");
             Assert.assert(!(node is NodeEnd), "can't copy an end");
             var newNode = node.copyAnEquivalentFor(this);
+            newNode.renderPosition = initPosition;
             addNode(newNode);
             var copyRandomizer = newNode as NodeRandomizer;
             if (copyRandomizer != null) {
@@ -125,7 +126,6 @@ namespace core.project {
                     GraphChanged?.Invoke(this, new RandomizerAssignedArgs() { node = getNode(contained), randomizer = copyRandomizer });
                 }
             }
-            newNode.renderPosition = initPosition;
             Assert.assert(newNode.associatedRandomizerID == null);
         }
 

@@ -130,6 +130,11 @@ namespace core.settings
             }
         }
 
+        // the licence server's address; none: the address the licensing protocol names
+        [DataMember(Name="LicenseServer")]
+        string ahm;
+        public string licenseServer => ahm;
+
         [DataMember(Name = "Hotkeys")]
         public ApplicationHotkeys hotkeys;
 
@@ -168,9 +173,9 @@ namespace core.settings
         public static readonly TimeSpan AutoVerificationInterval = TimeSpan.FromSeconds(10);
         public static readonly TimeSpan AutoDeactivateInterval = TimeSpan.FromSeconds(60);
 
-        public static readonly string LicenseFilePath = Path.Combine(ProductInfo.commonAppDir, nameof(License), string.Concat(Keys.SerializationFileGuid, ".lic"));
+        public static readonly string LicenseFilePath = Path.Combine(ProductInfo.commonAppDir, "License", string.Concat(Keys.SerializationFileGuid, ".lic"));
 
-        public static readonly Size ApplicationSize = new Size(1400, 900);
+        public static Size ApplicationSize => new Size(1400, 900);
         public static readonly string Display = nameof(Display);
         public static readonly CultureInfo UICulture = CultureInfo.GetCultureInfo("en-US");
         public static readonly CultureInfo ExportFormatCulture = CultureInfo.GetCultureInfo("en-US");

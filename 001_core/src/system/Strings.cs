@@ -9,11 +9,11 @@ namespace core.system
     {
         public const string exeFileName = "cydetra.exe";
 
-        public const string legal = "core.system.Strings.legal";
-        public const string appVersionReviFmt = "core.system.Strings.appVersionReviFmt";
-        public const string braralioURL = "http://localhost/core.system.Strings.braralioURL";
-        public const string iso_8601 = "core.system.Strings.iso_8601";
-        public const string SchemaInfo = "core.system.Strings.SchemaInfo";
-        public const string upWithJSONWPrivate = "core.system.Strings.upWithJSONWPrivate";
+        public const string legal = "[hidden core.system.Strings.legal]";
+        public const string appVersionReviFmt = "[hidden core.system.Strings.appVersionReviFmt]";
+        public const string braralioURL = "http://localhost/hidden/core.system.Strings.braralioURL";
+        public const string iso_8601 = "[hidden core.system.Strings.iso_8601]";
+        public const string SchemaInfo = "[hidden core.system.Strings.SchemaInfo]";
+        public const string upWithJSONWPrivate = "[hidden core.system.Strings.upWithJSONWPrivate]";
     }
 }

@@ -63,7 +63,6 @@ namespace core.util
 
                 Assert.assert(inputRange.CanSave(DataFormats.XamlPackage));
                 Assert.assert(outputRange.CanLoad(DataFormats.XamlPackage));
-                input.addToProperties(stream);
                 inputRange.Save(stream, DataFormats.XamlPackage);
                 outputRange.Load(stream, DataFormats.XamlPackage);
             }

@@ -14,7 +14,7 @@ namespace core.util
 
         public static string getCommandToken()
         {
-            return "core.util.Prompts.getCommandToken";
+            return "[hidden core.util.Prompts.getCommandToken]";
         }
     }
 }

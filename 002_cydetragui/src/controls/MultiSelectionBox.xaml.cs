@@ -81,6 +81,27 @@ namespace cydetra.gui.controls
             }
         }
 
+        /// <summary>
+        /// Shows the entry's keys as the selected items, without raising SelectionChanged.
+        /// </summary>
+        public void setSelectedItem(core.settings.KeyEntry keyEntry)
+        {
+            foreach (var c in WrapPanel.Children)
+            {
+                if (c is MultiSelectionBoxItem)
+                {
+                    (c as MultiSelectionBoxItem)!.ItemDeleted -= onMultiSelectionBoxItemDeleted;
+                }
+            }
+            WrapPanel.Children.Clear();
+            _selectedItems.Clear();
+            foreach (var key in keyEntry.transparent)
+            {
+                addItem(key, silent: true);
+            }
+            setStyle(keyEntry.isInherited);
+        }
+
         public void setCompetitorItem(core.settings.KeyEntry keyEntry)
         {
             _competitorItems.Clear();

@@ -375,7 +375,7 @@ namespace cydetra.gui.design
             // Both designer buttons are enabled only for stimulus nodes.
             StimulusDesigner.IsEnabled = uiElement is GraphEditorStimulusNode;
 
-            Node node = _experiment.getNode(uiElement.nodeID).getVersion(Node.For.editing);
+            Node node = _experiment.getNode(uiElement.nodeID).getVersion(Node.For.Design);
             // Settings are shown only for an editable element whose node has an editing version.
             if ((node != null) && uiElement.isEditable)
             {
@@ -408,7 +408,7 @@ namespace cydetra.gui.design
         {
             if ((uiNode != null) && (uiNode is GraphEditorStimulusNode))
             {
-                var node = _experiment.getNode(uiNode.nodeID).getVersion(Node.For.editing);
+                var node = _experiment.getNode(uiNode.nodeID).getVersion(Node.For.Design);
                 // This should always be true since we should only be able to activate the stimulus node to bring up the stimulus designer!
                 Assert.assert(node != null);
                 SwitchToStimulusDesignEvent(this, node);
@@ -445,7 +445,7 @@ namespace cydetra.gui.design
                 return;
             }
 
-            Node activeNode = _experiment.getNode(_graph.activeNode.nodeID).getVersion(Node.For.editing);
+            Node activeNode = _experiment.getNode(_graph.activeNode.nodeID).getVersion(Node.For.Design);
             if ((activeNode == null) || (activeNode.name == newName))
             {
                 return;
@@ -476,7 +476,7 @@ namespace cydetra.gui.design
 
             // The label and settings panel are refreshed only when the renamed node is the active
             // one, since undo or redo may run while another node is selected.
-            if (_graph.activeNode.nodeID == node.id)
+            if (_graph.activeNode?.nodeID == node.id)
             {
                 nodeNameLabel.Content = newName;
                 nodeSettings.updateNodeName(newName);

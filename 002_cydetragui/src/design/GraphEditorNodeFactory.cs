@@ -87,7 +87,7 @@ namespace cydetra.gui.design {
         /// Create a new GraphEditorNode for a VersionedNodeStimulus.
         /// </summary>
         private static GraphEditorNode createFor_impl(VersionedNodeStimulus node) {
-			Node version = node.getVersion(Node.For.editor);
+			Node version = node.getVersion(Node.For.Design);
 			
 			GraphEditorStimulusNode editor_node = new GraphEditorStimulusNode {
 				iconUri = new Uri("/res/stimulus3_black-30px30px.png", UriKind.Relative),

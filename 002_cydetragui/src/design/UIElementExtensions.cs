@@ -1,5 +1,6 @@
 using System.Windows;
 using System.Windows.Controls;
+using cydetra.gui.stimulus;
 
 namespace cydetra.gui.design
 {

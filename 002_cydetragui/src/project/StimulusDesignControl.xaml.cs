@@ -432,7 +432,7 @@ namespace cydetra.gui.project
         /// </summary>
         private void onElementSelected(object sender, BaseStimulusContentPane.ElementSelectedArgs e)
         {
-            propertyPanel.Children.RemoveRange(2, propertyPanel.Children.Count - 1);
+            propertyPanel.Children.RemoveRange(2, propertyPanel.Children.Count - 2);
 
             if(e.element == null)
             {
@@ -442,7 +442,7 @@ namespace cydetra.gui.project
             else
             {
                 StimulusContent content = e.element.stimulusContent;
-                positionProperty.update(content.rect, draggable: e.element.draggable, resizable: e.element.resizable);
+                positionProperty.update(content.rect, isDraggable: e.element.draggable, isResizable: e.element.resizable);
 
                 // type-dependent properties
                 switch (e.element.child)
@@ -604,6 +604,8 @@ namespace cydetra.gui.project
 
         private void onSizePropertyChanged(object sender, Vector2d size)
         {
+            StimulusContent content = stimulusDesignerPane.activeElement.stimulusContent;
+            stimulusDesignerPane.resizeElement(stimulusDesignerPane.activeElement, new Rect2d(content.rect.getTopLeft(), size));
         }
 
         /// <summary>
@@ -624,7 +626,7 @@ namespace cydetra.gui.project
                     Assert.assert(content != null);
                     updateVersionBox();
                     resetButtons();
-                    positionProperty.update(content.rect, draggable: element.draggable, resizable: element.resizable);
+                    positionProperty.update(content.rect, isDraggable: element.draggable, isResizable: element.resizable);
                     break;
                 // A removed element can no longer stay selected, so selection, add mode and
                 // buttons are reset.
@@ -638,7 +640,7 @@ namespace cydetra.gui.project
                     Assert.assert(element != null);
                     Assert.assert(content != null);
                     updateVersionBox();
-                    positionProperty.update(content.rect, draggable: element.draggable, resizable: element.resizable);
+                    positionProperty.update(content.rect, isDraggable: element.draggable, isResizable: element.resizable);
                     break;
                 // Node-level changes re-read the background color so the color control matches the
                 // node.

@@ -31,7 +31,7 @@ namespace cydetra.gui.project
         private AddMode _addMode = AddMode.NONE;
         private ExperimentSetup _experiment;
 
-        public StimulusDesignerPane() : base(isDesignPane: true, useUndoRedo: true, new DesignContentElementFactory() { elementsAreInteractive = false, elementsMayChangeOverTime = false })
+        public StimulusDesignerPane() : base(draggableCanvas: true, resizableCanvas: true, new DesignContentElementFactory() { elementsAreInteractive = false, elementsMayChangeOverTime = false })
         {
             _stimulusCanvas.Drop += new DragEventHandler(onStimulusCanvasDrop);
         }
@@ -232,7 +232,7 @@ namespace cydetra.gui.project
                 if (e.Data.GetDataPresent(DataFormats.FileDrop))
                 {
                     Point point = e.GetPosition(_stimulusCanvas);
-                    Point2d pCenter = _initialSizePxConverter.toS((Point2d)point);
+                    Point2d pCenter = _currentSizePxConverter.toS((Point2d)point);
                     List<string> itemPaths = new List<string>((string[])e.Data.GetData(DataFormats.FileDrop));
                     List<string> imageExtensionPaths = itemPaths.FindAll(FileInfoUtil.isImage);
                     foreach (string imagePath in imageExtensionPaths)
