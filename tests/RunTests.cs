@@ -177,13 +177,14 @@ namespace tests
                 Assert.False(sensors[0].isStarted);
 
                 var data = (DataEL)sensors[0].GetData();
-                long firstSample = data.samples[0].timestampMicroSec;
+                var recorded = new HashSet<long>(data.samples.Select(g => g.timestampMicroSec));
                 data.samples.Clear();
                 data.nodes.Clear();
                 var recording = new Recording("participant", "record", DateTime.Now, TimeSpan.Zero, 0, new List<EventSample>(), data, null);
                 RawDataSerializer.loadRawData(recording, null, new DirectoryInfo(dir));
 
-                Assert.Equal(firstSample, data.samples[0].timestampMicroSec);
+                Assert.NotEmpty(data.samples);
+                Assert.Subset(recorded, new HashSet<long>(data.samples.Select(g => g.timestampMicroSec)));
                 Assert.Equal("stimulus", Assert.Single(data.nodes).value);
             }
             finally

@@ -31,8 +31,7 @@ namespace core.engine
             licensing.licenseChanged += (object? sender, LicenseStatus e) =>
             {
                 if (!(e is Activated || e is ActivatedWithInfo || e is Deactivated || e is Failure)) Assert.fail("Invalid state");
-                // a failed exchange with the server changes nothing
-                if (!(e is Failure)) activeLicense = e.license;
+                activeLicense = e.license;
             };
             activeLicenseLock = new object();
             currentNotification_ = string.Empty;

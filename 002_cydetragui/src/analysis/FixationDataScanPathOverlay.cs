@@ -29,7 +29,7 @@ namespace cydetra.gui.analysis
                 if (times == null) continue;
 
                 List<core.eventdetection.Fixation> fixationPointsInMS = recording.preprocessedData.getFixations();
-                var ratio = recording.eyeTrackingData.stimulusPlane.resolutionX / recording.eyeTrackingData.stimulusPlane.resolutionY;
+                var ratio = 16.0 / 9.0;
 
                 var tmp = new StimulusContentFixationScanPath(new Rect2d(-ratio, -1.0, ratio * 2.0, 2.0))
                 {

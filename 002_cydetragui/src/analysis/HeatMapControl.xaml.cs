@@ -96,6 +96,11 @@ namespace cydetra.gui.analysis {
             _heatmap.computeDatasetsAsync( _dataSets.Values, MAXIMAL_OPACITY, updateUI ).ConfigureAwait(true);
 		}
 
+		// Writes the computed ARGB field into the bitmap shown by _image; runs on the UI thread.
+		private void updateUI( int[] colorField ) {
+			_bitmapSource.WritePixels( new Int32Rect( 0, 0, _width, _heigth ), colorField, _width * 4, 0 );
+		}
+
 		// -- BaseContentElement ---------------------------------------------------------
 
         public override void setScale( double newWidth, double newHeight, double scaleX, double scaleY ) {

@@ -49,6 +49,7 @@ namespace cydetra.gui.analysis {
                     aoiContent.kpiElement = kpiElement;
 
                     foreach (var recording in recordings) {
+                        if (recording.eyeTrackingData == null) continue;
                         var interval = recording.getTimeInterval(node);
                         if (interval == null) continue;
 

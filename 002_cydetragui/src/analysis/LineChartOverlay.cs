@@ -45,6 +45,7 @@ namespace cydetra.gui.analysis {
             }
 
             foreach (var recording in recordings) {
+                if (recording.eyeTrackingData == null) continue;
                 var optionalInterval = recording.getTimeInterval(node);
 
                 if (optionalInterval == null) continue;
@@ -100,9 +101,10 @@ namespace cydetra.gui.analysis {
                             + Math.Pow(positionOnStimulus.y, 2)
                         );
 
-                        chartControl.addDataPoint(new ChartControl.DataPoint { timestamp = time, x = z * scale }, "");
+                        chartControl.addDataPoint(new ChartControl.DataPoint { timestamp = time, x = z * scale }, recording.name);
                     }
                 }
+                chartControl.preprocessData();
 
                 result.Add(chartControl, stimulusContentRawScanPath);
             }

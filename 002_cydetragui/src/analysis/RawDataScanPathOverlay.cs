@@ -41,6 +41,7 @@ namespace cydetra.gui.analysis {
             double height = (double) core.settings.Default.StimulusHeight;
 
             foreach (var recording in recordings) {
+                if (recording.eyeTrackingData == null) continue;
                 var optionalInterval = recording.getTimeInterval(node);
 
                 if (optionalInterval == null) continue;

@@ -106,6 +106,9 @@ namespace cydetra.gui.analysis
         public void setStimulusNode(NodeStimulus node, bool add4to3Lines)
         {
             updateActiveNode(node);
+            // node contents keep the factory's own flags; setOverlay changes them for the overlay only
+            _elementFactory.elementsAreDraggable = false;
+            _elementFactory.elementsAreResizable = false;
             initNodeContent();
             if (add4to3Lines)
             {

@@ -62,8 +62,8 @@ namespace cydetra.gui.analysis
         public void initAnalysisContent(IReadOnlyList<core.project.Recording> recordings, core.project.Recording selectedRecording)
         {
             bool recordingExists = false;
-            // Index of the first recording that has sensor data; its channel count and duration
-            // size the charts unless a recording is selected.
+            // Index of the first recording that has sensor data; its channel count sets the
+            // number of charts unless a recording is selected.
             var recordingIndex = 0;
 
             // get lslData from one of the recordings in this node
@@ -93,18 +93,18 @@ namespace cydetra.gui.analysis
                 if (recordings.Count == 1)
                 {
                     channels = recordings[recordingIndex].lslData.channels;
-                    stimulusLength = recordings[recordingIndex].duration;
+                    stimulusLength = getStimulusLength(recordings);
                 }
                 else
                 {
                     channels = recordings[recordingIndex].lslData.channels;
-                    stimulusLength = recordings[recordingIndex].duration;
+                    stimulusLength = getStimulusLength(recordings);
                 }
             }
             else
             {
                 channels = selectedRecording.lslData.channels;
-                stimulusLength = selectedRecording.duration;
+                stimulusLength = getStimulusLength(recordings);
             }
 
             _charts = new List<ChartControl>();
@@ -178,6 +178,22 @@ namespace cydetra.gui.analysis
             {
                 _charts[i].preprocessData();
             }
+        }
+
+        /// <summary>
+        /// Longest interval of the active node over the recordings with sensor data: the charts
+        /// hold only the node's samples, with times relative to the node's start.
+        /// </summary>
+        private TimeSpan getStimulusLength(IReadOnlyList<core.project.Recording> recordings)
+        {
+            TimeSpan stimulusLength = TimeSpan.Zero;
+            foreach (var recording in recordings)
+            {
+                var interval = recording.lslData != null ? recording.getTimeInterval(_activeNode) : null;
+                if (interval != null && stimulusLength < (TimeSpan)(interval.Item2 - interval.Item1))
+                    stimulusLength = (TimeSpan)(interval.Item2 - interval.Item1);
+            }
+            return stimulusLength;
         }
 
         /// <summary>

@@ -266,22 +266,21 @@ namespace cydetra.gui.analysis
 
         /// <summary>
         /// Switches the chart to the named recording's downsampled data and redraws it with the
-        /// current span; the selected flag is not read.
+        /// current span; a deselected recording leaves the signal null, so only the centre line is drawn.
         /// </summary>
         public override void selectRecording(Recording recording, bool selected)
         {
             _recording = recording.name;
             polyline.Points.Clear();
 
-            // A name with no stored data leaves the plot cleared and the signal null, so later
-            // updateChart calls stop after drawing the centre line.
+            // A name with no stored data (another recording's chart) leaves the signal as it was;
+            // the next setTimeInterval redraws it.
             if (!_recordings.ContainsKey(_recording))
             {
-                _downsampledSignal = null;
                 return;
             }
 
-            _downsampledSignal = _recordings[recording.name].downsamplesData;
+            _downsampledSignal = selected ? _recordings[recording.name].downsamplesData : null;
             updateChart();
         }
 
@@ -306,7 +305,7 @@ namespace cydetra.gui.analysis
                 double y = data;
                 if (targetHeight > 0)
                 {
-                    y = ((data - _minValue) / (_maxValue - _minValue)) * targetHeight;
+                    y = targetHeight - ((data - _minValue) / (_maxValue - _minValue)) * targetHeight;
                 }
 
                 polyline.Points.Add(new Point(x, y));

@@ -41,6 +41,11 @@ namespace cydetra.gui.stimulus
 
         public override void enable()
         {
+            if (isEnabled)
+            {
+                return;
+            }
+
             _documentChanged = false;
             _box.IsReadOnly = false;
             _box.IsHitTestVisible = true;
