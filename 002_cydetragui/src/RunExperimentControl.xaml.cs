@@ -456,6 +456,8 @@ namespace cydetra.gui
             _experimentExecutor = null;
             _presentationDisplay = null;
             _experimentConfig = null;
+
+            setExperimentReady();
         }
 
         /// <summary>
@@ -551,7 +553,7 @@ namespace cydetra.gui
                 }
 
                 // notify the observer control
-                await _observerControl.notifyStatusChangeAsync(status);
+                await Dispatcher.InvokeAsync(() => _observerControl.notifyStatusChangeAsync(status)).Task.Unwrap();
             }
             catch
             {
@@ -593,7 +595,7 @@ namespace cydetra.gui
 
         private void setExperimentReady()
         {
-            runButton.IsEnabled = true;
+            runButton.IsEnabled = ApplicationEngine.instance.isLicensed();
             Tr.bind(runButton, ContentControl.ContentProperty, "Run Recording");
 
             dryRunButton.IsEnabled = true;

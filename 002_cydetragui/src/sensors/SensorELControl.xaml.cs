@@ -6,7 +6,6 @@
  * tracking monitor and status events to the panel. disable undoes those subscriptions and stops
  * the sensor, and any change to the global app settings sets the display again.
  */
-using eyelogic;
 using core.diagnostics;
 using core.gui;
 using core.project;
@@ -132,14 +131,14 @@ namespace cydetra.gui.sensors
 					// empty message leaves the status line blank.
 					case Sensor.SensorControlStatusArgs args:
 						updateControl();
-						setStatus(args.msg, args.args);
+						setStatus(args.Message, args.Arguments);
 						break;
 					// An error forces the button off and clears the panel before the error text is
 					// shown. Status argument types that match neither case are ignored.
 					case Sensor.SensorErrorArgs args:
 						enableSystemToggleButton.deactivateInvoked("Unexpected Behavior", true);
 						resetControl();
-						setStatus(args.msg, args.args);
+						setStatus(args.Message, args.Arguments);
 						break;
                 }
 			});
@@ -350,7 +349,12 @@ namespace cydetra.gui.sensors
             _sensor.SensorStatusEvent += onSensorStatusEvent;
         }
 
-        private void onUnloaded(object sender, RoutedEventArgs e) { }
+        private void onUnloaded(object sender, RoutedEventArgs e)
+        {
+            // onLoaded subscribes again on the next visit
+            _sensor.GazeSampleEvent -= trackingMonitor.onGazeSample;
+            _sensor.SensorStatusEvent -= onSensorStatusEvent;
+        }
 
         #endregion
 

@@ -75,7 +75,7 @@ namespace cydetra.gui.sensors
 		{
 			ChartControl.DataPoint item = new ChartControl.DataPoint();
 			item.timestamp = sample.time;
-			item.x = sample.samples[1];
+			item.x = sample.samples[0];
 
 
 			// Samples may arrive on the stream's own thread. BeginInvoke queues the plot without
@@ -170,7 +170,7 @@ namespace cydetra.gui.sensors
 					// An error turns the toggle off and shows the message, but does not redraw the
 					// panel.
 					enableSystemToggleButton.deactivateInvoked("Unexpected Behavior", true);
-					Dispatcher.Invoke(new Action(() => setStatus(args.msg, args.args)));
+					Dispatcher.Invoke(new Action(() => setStatus(args.Message, args.Arguments)));
 					break;
             }
 		}

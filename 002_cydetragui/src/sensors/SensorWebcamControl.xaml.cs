@@ -48,6 +48,7 @@ namespace cydetra.gui.sensors
         public void disable()
         {
             this.Loaded -= SensorWebcamControl_Loaded;
+            this.Unloaded -= UserControl_Unloaded;
 
             m_sensor = null;
         }
@@ -145,7 +146,7 @@ namespace cydetra.gui.sensors
                 name.Content = m_sensor.GetName();
 
                 // register dispatcher directly
-                m_sensor.setDispatcher(Windows.UI.Core.CoreWindow.GetForCurrentThread().Dispatcher);
+                m_sensor.setDispatcher(Windows.UI.Core.CoreWindow.GetForCurrentThread()?.Dispatcher);
                 // check and load
                 m_sensor.Load();
 

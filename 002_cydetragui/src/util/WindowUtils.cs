@@ -24,7 +24,7 @@ namespace cydetra.gui.util
         }
 
 
-        public static Rect2d getLocationAndBoundary(Window w)
+        public static Rect2d getLocationAndBoundary(this Window w)
         {
             switch (w.WindowState)
             {
@@ -40,6 +40,9 @@ namespace cydetra.gui.util
             }
         }
 
-
+        public static Point scale(this Point p, double factor)
+        {
+            return new Point(p.X * factor, p.Y * factor);
+        }
     }
 }

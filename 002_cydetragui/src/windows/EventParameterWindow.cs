@@ -10,6 +10,7 @@ using System;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
+using core.eventdetection;
 
 namespace cydetra.gui.windows
 {
@@ -79,6 +80,34 @@ namespace cydetra.gui.windows
                 {
                     CancelButton.Visibility = Visibility.Collapsed;
                 }
+            }
+        }
+
+        /// <summary>
+        /// The fixation detection parameters shown in the text boxes; reading parses the boxes
+        /// and throws a FormatException when one holds no number.
+        /// </summary>
+        public ETEventDetection.EventParameters parameters
+        {
+            get => new ETEventDetection.EventParameters
+            {
+                VELOCITY_THRESHOLD = double.Parse(Text_VELOCITY_THRESHOLD.Text),
+                MAX_GAZE_DEVIATION_DEGREES = double.Parse(Text_MAX_GAZE_DEVIATION_DEGREES.Text),
+                MIN_BLINK_DURATION_MS = double.Parse(Text_MIN_BLINK_DURATION_MS.Text),
+                RESTRICT_BASE_POINT_MOVEMENT = Check_RESTRICT_BASE_POINT_MOVEMENT.IsChecked == true,
+                MAX_BASE_POINT_MOVEMENT_MM = double.Parse(Text_MAX_BASE_POINT_MOVEMENT_MM.Text),
+                MAX_BASE_POINT_MOVEMENT_SLOPE = double.Parse(Text_MAX_BASE_POINT_MOVEMENT_SLOPE.Text),
+                MIN_DURATION_MS = double.Parse(Text_MIN_DURATION_MS.Text)
+            };
+            set
+            {
+                Text_VELOCITY_THRESHOLD.Text = value.VELOCITY_THRESHOLD.ToString();
+                Text_MAX_GAZE_DEVIATION_DEGREES.Text = value.MAX_GAZE_DEVIATION_DEGREES.ToString();
+                Text_MIN_BLINK_DURATION_MS.Text = value.MIN_BLINK_DURATION_MS.ToString();
+                Check_RESTRICT_BASE_POINT_MOVEMENT.IsChecked = value.RESTRICT_BASE_POINT_MOVEMENT;
+                Text_MAX_BASE_POINT_MOVEMENT_MM.Text = value.MAX_BASE_POINT_MOVEMENT_MM.ToString();
+                Text_MAX_BASE_POINT_MOVEMENT_SLOPE.Text = value.MAX_BASE_POINT_MOVEMENT_SLOPE.ToString();
+                Text_MIN_DURATION_MS.Text = value.MIN_DURATION_MS.ToString();
             }
         }
 

@@ -224,8 +224,8 @@ namespace cydetra.gui.windows
             }
             finally
             {
-                _updateTask.Dispose();
-                _cancelTokenSource.Dispose();
+                _updateTask?.Dispose();
+                _cancelTokenSource?.Dispose();
                 _updateTask = null;
                 _cancelTokenSource = null;
                 // Unsubscribed only after the loop has ended, so no gaze arrives after the buffers
@@ -327,10 +327,10 @@ namespace cydetra.gui.windows
                         hideMouseCursors();
                     break;
                 case EventMouseClick click:
-                    addMousePosition(click.pt, click.timestamp, true);
+                    addMousePosition(click.position, click.timestamp, true);
                     break;
                 case EventMouse mouse:
-                    addMousePosition(mouse.pt, mouse.timestamp);
+                    addMousePosition(mouse.position, mouse.timestamp);
                     break;
             }
         }

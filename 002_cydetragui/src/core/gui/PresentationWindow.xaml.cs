@@ -67,6 +67,8 @@ namespace core.gui
 
         public void end()
         {
+            if (_isRegularClose || _aborted)
+                return;
             _isRegularClose = true;
             dispatcher?.Invoke(() =>
             {

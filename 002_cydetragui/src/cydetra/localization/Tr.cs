@@ -27,7 +27,7 @@ namespace cydetra.localization
             }
         }
 
-        public static void bind(DependencyObject dObject, DependencyProperty property, string keyString, params object[] formatArgs)
+        public static void bind(this DependencyObject dObject, DependencyProperty property, string keyString, params object[] formatArgs)
         {
             var binding = new Binding("translation")
             {
