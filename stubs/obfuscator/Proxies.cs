@@ -5,30 +5,81 @@ using System.Globalization;
 using System.IO;
 using Windows.Media.MediaProperties;
 
+public static class ApiDelegates
+{
+    public static class hq
+    {
+        public static object cbr(string s) => s?.Clone();
+    }
+
+    public static class TimeSpanComparer
+    {
+        public static bool cbd(TimeSpan a, TimeSpan b) => a <= b;
+    }
+
+    public static class StringJoiner
+    {
+        public static string byg(string format, params object[] args) => string.Format(format, args);
+        public static string byj(string folder, string name) => Path.Combine(folder, name);
+        public static string byf(string folder, string name) => Path.Combine(folder, name);
+    }
+
+    public static class StringFormatter
+    {
+        public static string cdo(string prefix, int index) => string.Concat(prefix, index);
+    }
+
+    public static class LineBuilder
+    {
+        public static string bxf(string text, string oldValue, string newValue) => text.Replace(oldValue, newValue);
+    }
+}
+
+public static class CultureServices
+{
+    public static class ExceptionFormatter
+    {
+        public static readonly Func<Exception, string> cgp = e => e.ToString();
+
+        public static string Invoke(Exception e) => cgp(e);
+    }
+}
+
+public static class Streams
+{
+    public static class Uranium
+    {
+        public static StreamWriter cjk(string path) => new StreamWriter(path);
+    }
+}
+
+public static class Fennel
+{
+    public static readonly Func<string, string> PathProvider = Path.GetFullPath;
+}
+
+public static class Begonia
+{
+    public static readonly Func<string> FolderProvider = () => Environment.CurrentDirectory;
+}
+
+public static class Garnet
+{
+    public static void byy(StreamWriter writer) => writer.Close();
+}
+
+public static class Willow
+{
+    public static readonly Func<string, bool> byo = string.IsNullOrWhiteSpace;
+}
+
+public static class Quartz
+{
+    public static readonly Func<string, int> bze = s => Convert.ToInt32(s, CultureInfo.InvariantCulture);
+}
+
 namespace core
 {
-    public static class ApiDelegates
-    {
-        public static class hq
-        {
-            public static object cbr(string s) => s?.Clone();
-        }
-
-        public static class TimeSpanComparer
-        {
-            public static bool cbd(TimeSpan a, TimeSpan b) => a <= b;
-        }
-    }
-
-    public static class CultureServices
-    {
-        public static class ExceptionFormatter
-        {
-            public static readonly Func<Exception, string> cgp = e => e.ToString();
-
-            public static string Invoke(Exception e) => cgp(e);
-        }
-    }
 
     public static class Nutmeg
     {
@@ -46,6 +97,11 @@ namespace core
 
 namespace Inventory
 {
+    public static class Feverfew
+    {
+        public static Exception cmj() => new InvalidOperationException();
+    }
+
     public static class Datura
     {
         public static Guid clk() => Guid.NewGuid();

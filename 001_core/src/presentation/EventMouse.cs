@@ -8,7 +8,6 @@ using core.util;
 namespace core.presentation {
     public class EventMouse : ExperimentEvent {
         public Point position { get; private set; }
-        public Point pt => position;
 
         public EventMouse(Point pt) : base(null) {
             this.position = pt;

@@ -90,13 +90,11 @@ namespace core.project
       #region message
       private string _msg;
       public string Message { get { return _msg; } private set { _msg = value; } }
-      public string msg { get { return _msg; } }
       #endregion
 
       #region args
       private object[] _args;
       public object[] Arguments { get { return _args; } private set { _args = value; } }
-      public object[] args { get { return _args; } }
       #endregion
 
       public SensorStatusArgs(string message, params object[] msgArgs)
