@@ -175,6 +175,7 @@ namespace tests
                 RecordingSetup.StopSensors(sensors);
                 RecordingSetup.CloseWriters(writers.Value);
                 Assert.False(sensors[0].isStarted);
+                await Task.Delay(50); // the tracker's timer thread may still be delivering its last sample
 
                 var data = (DataEL)sensors[0].GetData();
                 var recorded = new HashSet<long>(data.samples.Select(g => g.timestampMicroSec));
