@@ -26,8 +26,33 @@ namespace ELCsApi
 
         public static class app
         {
-            public static Application application => Application.Current;
+            // The running WPF application, or null; WPF is loaded only when this is read.
+            public static ApplicationRef application => ApplicationRef.current();
             public static long getUnixTimeStamp() => DateTimeOffset.UtcNow.ToUnixTimeSeconds();
+        }
+
+        /// <summary>The application as the callers use it: its dispatcher and Shutdown.</summary>
+        public sealed class ApplicationRef
+        {
+            private readonly Application _application;
+
+            private ApplicationRef(Application application) { _application = application; }
+
+            internal static ApplicationRef current() => Application.Current == null ? null : new ApplicationRef(Application.Current);
+
+            public DispatcherRef Dispatcher => new DispatcherRef(_application);
+
+            public void Shutdown() => _application.Shutdown();
+        }
+
+        /// <summary>The application's dispatcher as the callers use it.</summary>
+        public sealed class DispatcherRef
+        {
+            private readonly Application _application;
+
+            internal DispatcherRef(Application application) { _application = application; }
+
+            public void Invoke(Action action) => _application.Dispatcher.Invoke(action);
         }
     }
 }
