@@ -159,7 +159,7 @@ namespace tests
         [Fact]
         public void csvExportWritesTheUsersCulture()
         {
-            string path = Path.Combine(Path.GetTempPath(), "analysis export.CSV");
+            string path = Path.Combine(Path.GetTempPath(), "analysis export.Csv");
             withDecimalComma(() => {
                 Assert.True(TableExporterFactory.isValidFilePath(path));
                 using (TableExporter exporter = TableExporterFactory.create(path, false))

@@ -204,7 +204,7 @@ namespace cydetra.gui
             if (sender == projectDescriptionBox)
             {
                 Assert.assert(_project != null);
-                _project.setDescription(this, ProjectDescription);
+                _project.setDescription(this, projectDescriptionBox.Text);
             }
         }
     }

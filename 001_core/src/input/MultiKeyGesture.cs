@@ -3,13 +3,17 @@ using System.Windows;
 using System.Windows.Input;
 
 namespace core.input {
-    public partial class MultiKeyGesture : KeyGesture {
+    public class MultiKeyGesture : KeyGesture {
 
         private int index;
 
         private readonly List<Key> keys;
 
         public MultiKeyGesture(ModifierKeys modifiers, params Key[] keys) : this(string.Empty, modifiers, keys) {
+        }
+
+        public MultiKeyGesture(string displayString, ModifierKeys modifiers, params Key[] keys) : base(keys[0], modifiers, displayString) {
+            this.keys = new List<Key>(keys);
         }
 
         public override bool Matches(object targetElement, InputEventArgs inputEventArgs) {

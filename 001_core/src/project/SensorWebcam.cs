@@ -39,8 +39,8 @@ string propertyName = "") => this.PropertyChanged?.Invoke(sender: this, e: new S
         public override bool isEnabledByDefault { get { return false; } }
         public override bool isDeactivatable { get { return true; } }
         public override bool isLoaded { get { return loaded; } }
-        public override bool isConnected { get { return false; } }
-        public override bool isStarted { get { return false; } }
+        public override bool isConnected { get { return loaded; } }
+        public override bool isStarted { get { return isPreview; } }
         public override string GetName() { return SensorWebcam.name; }
         public override Guid GetGuid() { return SensorWebcam.guid; }
         public override string GetProductType()
@@ -193,12 +193,12 @@ string propertyName = "") => this.PropertyChanged?.Invoke(sender: this, e: new S
 
         public override bool Connect()
         {
-            return false;
+            return loaded;
         }
 
         public override bool Disconnect()
         {
-            return false;
+            return true;
         }
 
         public override bool Start()
@@ -419,7 +419,7 @@ string propertyName = "") => this.PropertyChanged?.Invoke(sender: this, e: new S
 
         public WindowsXamlHost getCaptureElement()
         {
-            return this.captureElement ??= new WindowsXamlHost();
+            return this.captureElement ??= new WindowsXamlHost { Child = new Windows.UI.Xaml.Controls.CaptureElement() };
         }
 
         static SensorWebcam()

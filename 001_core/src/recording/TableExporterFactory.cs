@@ -32,11 +32,11 @@ namespace core.recording
         public static TableExporter create(string filePath, bool includeHeader)
         {
             string extension = Path.GetExtension(filePath);
-            if (extension == ".xlsx" || extension == ".XLSX")
+            if (extension.Equals(".xlsx", System.StringComparison.OrdinalIgnoreCase))
             {
                 return new TableExporterXSLX(filePath, includeHeader);
             }
-            if (extension == ".csv" || extension == ".CSV")
+            if (extension.Equals(".csv", System.StringComparison.OrdinalIgnoreCase))
             {
                 return new TableExporterCSV(filePath, includeHeader);
             }

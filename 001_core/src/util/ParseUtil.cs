@@ -140,7 +140,7 @@ namespace core.util
          TimeSpan minTimeout;
          if (parseTime(command, out minTimeout))
          {
-            return minPresentationTime > minTimeout;
+            return minTimeout >= minPresentationTime;
          }
          else
          {
@@ -427,7 +427,7 @@ namespace core.util
                "DeleteKey"
             }
          };
-         namedKeys = new Dictionary<string, Key>
+         namedKeys = new Dictionary<string, Key>(StringComparer.OrdinalIgnoreCase)
          {
             {
                "AltKey",
