@@ -120,8 +120,7 @@ string propertyName = "") => this.PropertyChanged?.Invoke(sender: this, e: new S
         {
             if (loaded)
             {
-                this.emitSensorErrorEvent(status_error: core.util.Tx.t[key: $"driver.error_loading"]);
-                return false;
+                return true;
             }
             if (this.dispatcher == null)
             {
