@@ -90,7 +90,19 @@ namespace core.analysis
             if (requests == 0)
                 return null;
 
-            int[] colorField = await computeInBackgroundAsync(dataSets, opacity);
+            int[] colorField;
+            try
+            {
+                colorField = await computeInBackgroundAsync(dataSets, opacity);
+            }
+            catch
+            {
+                lock (lockObject)
+                {
+                    isComputing = false;
+                }
+                throw;
+            }
 
             bool relockTaken = false;
             try
