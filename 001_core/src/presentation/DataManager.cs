@@ -100,21 +100,27 @@ public class DataManager
                         "Cached entry is not a BitmapImage");
                     bitmap = (BitmapImage)o;
                 }
-                else
+            }
+            if (bitmap == null)
+            {
+                Assert.assert(dispatcher != null, "DataManager",
+                    "No dispatcher to create the image on");
+                var imageBytes = File.ReadAllBytes(file);
+                dispatcher.Invoke(()=>
                 {
-                    Assert.assert(dispatcher != null, "DataManager",
-                        "No dispatcher to create the image on");
-                    var imageBytes = File.ReadAllBytes(file);
-                    dispatcher.Invoke(()=>
-                    {
-                        bitmap = new BitmapImage();
-                        bitmap.BeginInit();
-                        bitmap.CacheOption = BitmapCacheOption.None;
-                        bitmap.StreamSource = new MemoryStream(imageBytes);
-                        bitmap.EndInit();
-                        bitmap.Freeze();
-                    });
-                    s_cachedUIImages.Add(file, bitmap);
+                    bitmap = new BitmapImage();
+                    bitmap.BeginInit();
+                    bitmap.CacheOption = BitmapCacheOption.None;
+                    bitmap.StreamSource = new MemoryStream(imageBytes);
+                    bitmap.EndInit();
+                    bitmap.Freeze();
+                });
+                lock (lockable)
+                {
+                    if (s_cachedUIImages.TryGetValue(file, out var c))
+                        bitmap = (BitmapImage)c;
+                    else
+                        s_cachedUIImages.Add(file, bitmap);
                 }
             }
             return bitmap;
