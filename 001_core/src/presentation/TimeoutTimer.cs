@@ -84,10 +84,11 @@ namespace core.presentation {
                 if (timeouts.TryGetValue(node.id, out List<TimeSpan> list))
                 {
                     currentNode = node;
+                    generation++;
                     foreach(var timeout in list)
                     {
                         int nodeTimers_count = nodeTimers.Count;
-                        nodeTimers.Add(new Timer(onTimeout, new TimeoutState { activeCount = nodeTimers_count, node = node, timeout = timeout }, timeout, Timeout.InfiniteTimeSpan));
+                        nodeTimers.Add(new Timer(onTimeout, new TimeoutState { activeCount = nodeTimers_count, node = node, timeout = timeout, generation = generation }, timeout, Timeout.InfiniteTimeSpan));
                     }
                 }
             }
@@ -125,7 +126,7 @@ namespace core.presentation {
                 var data = (TimeoutState)o;
                 if (currentNode != null)
                 {
-                    if (currentNode.id == data.node.id)
+                    if (currentNode.id == data.node.id && data.generation == generation)
                     {
                         eventSink.pushEvents(new ExperimentEvent[] { new EventTimeout(data.node, data.timeout) });
                     }
@@ -137,6 +138,7 @@ namespace core.presentation {
         readonly ExperimentExecutor eventSink;
         object mutex;
         Node currentNode;
+        int generation;
         List<Timer> nodeTimers = new List<Timer>();
         List<Timer> stoppedTimers = new List<Timer>();
 
@@ -145,6 +147,7 @@ namespace core.presentation {
             public Node node;
             public int activeCount = -1;
             public TimeSpan timeout = TimeSpan.Zero;
+            public int generation;
         }
     }
 }
