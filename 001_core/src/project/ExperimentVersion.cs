@@ -61,7 +61,7 @@ public class ExperimentVersion {
         }
 
         if (isTouched) {
-            this.versionMap[last_index] = currentExpVersion;
+            this.versionMap[this.versionMap.Count - 1] = currentExpVersion;
             return true;
         }
         
