@@ -278,7 +278,7 @@ namespace core.project
         {
             deserializing = true;
 
-            Assert.assert(minRevision <= ProductInfo.revision, "afterDeserialize: deserializering from future revision", "Project.cs", "afterDeserialize", 94);
+            Assert.assert(deserializingMinRevision <= ProductInfo.revision, "afterDeserialize: deserializering from future revision", "Project.cs", "afterDeserialize", 94);
             resources.ResourcesChanged += resourcesChanged;
             addGlobalSettingsToList();
         }
