@@ -32,8 +32,7 @@ namespace core.project {
 
         public void openProject(int projectIndex) {
             if (currIndex != projectIndex) {
-                if (0 <= currIndex)
-                    projList[currIndex].unload();
+                closeProject();
                 Serializer.loadExperiments(projList[projectIndex]);
                 if(projList[projectIndex].experimentSetup == null)
                     throw new Exception(Tx.t["load.exception.general"]);
