@@ -68,17 +68,19 @@ namespace core.project
 
     protected void emitSensorStatusEvent(string message, params object[] args)
     {
-      if (_sensor_status_event != null)
+      EventHandler<SensorStatusArgs> handler = _sensor_status_event;
+      if (handler != null)
       {
-        _sensor_status_event(this, new SensorControlStatusArgs(message, args));
+        handler(this, new SensorControlStatusArgs(message, args));
       }
     }
 
     protected void emitSensorErrorEvent(string status_error, params object[] args)
     {
-      if (_sensor_status_event != null)
+      EventHandler<SensorStatusArgs> handler = _sensor_status_event;
+      if (handler != null)
       {
-        _sensor_status_event(this, new SensorErrorArgs(status_error, args));
+        handler(this, new SensorErrorArgs(status_error, args));
       }
 
       core.diagnostics.Logging.error(this, diagnostics.LogTag.Sensor, string.Format(status_error, args));
