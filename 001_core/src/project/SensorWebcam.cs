@@ -133,17 +133,24 @@ string propertyName = "") => this.PropertyChanged?.Invoke(sender: this, e: new S
             {
                 dispatcher.RunAsync(priority: Windows.UI.Core.CoreDispatcherPriority.Normal, agileCallback: async () =>
                 {
-                    mediaCapture = new MediaCapture();
-                    await mediaCapture.InitializeAsync();
-                    (captureElement.Child as Windows.UI.Xaml.Controls.CaptureElement).Source = mediaCapture;
-                    loaded = true;
+                    try
+                    {
+                        mediaCapture = new MediaCapture();
+                        await mediaCapture.InitializeAsync();
+                        (captureElement.Child as Windows.UI.Xaml.Controls.CaptureElement).Source = mediaCapture;
+                        loaded = true;
 
-                    this.Info = "Webcam Ready.";
+                        this.Info = "Webcam Ready.";
 
-                    mediaCapture.RecordLimitationExceeded += new Windows.Media.Capture.RecordLimitationExceededEventHandler(MediaCapture_RecordLimitationExceeded);
-                    mediaCapture.Failed += new Windows.Media.Capture.MediaCaptureFailedEventHandler((a, b) => this.captureElementReset());
-                    mediaCapture.CaptureDeviceExclusiveControlStatusChanged += new Windows.Foundation.TypedEventHandler<Windows.Media.Capture.MediaCapture, Windows.Media.Capture.MediaCaptureDeviceExclusiveControlStatusChangedEventArgs>((a, b) => { });
-                    mediaCapture.CameraStreamStateChanged += new Windows.Foundation.TypedEventHandler<Windows.Media.Capture.MediaCapture, object>(this.MediaCapture_CameraStreamStateChanged);
+                        mediaCapture.RecordLimitationExceeded += new Windows.Media.Capture.RecordLimitationExceededEventHandler(MediaCapture_RecordLimitationExceeded);
+                        mediaCapture.Failed += new Windows.Media.Capture.MediaCaptureFailedEventHandler((a, b) => this.captureElementReset());
+                        mediaCapture.CaptureDeviceExclusiveControlStatusChanged += new Windows.Foundation.TypedEventHandler<Windows.Media.Capture.MediaCapture, Windows.Media.Capture.MediaCaptureDeviceExclusiveControlStatusChangedEventArgs>((a, b) => { });
+                        mediaCapture.CameraStreamStateChanged += new Windows.Foundation.TypedEventHandler<Windows.Media.Capture.MediaCapture, object>(this.MediaCapture_CameraStreamStateChanged);
+                    }
+                    catch (Exception e)
+                    {
+                        this.captureElementReset();
+                    }
                 });
 
                 ret = true;
@@ -151,7 +158,7 @@ string propertyName = "") => this.PropertyChanged?.Invoke(sender: this, e: new S
             catch (Exception e)
             {
                 this.captureElementReset();
-                return true;
+                return false;
             }
             return ret;
         }
@@ -265,7 +272,7 @@ string propertyName = "") => this.PropertyChanged?.Invoke(sender: this, e: new S
             catch (Exception e)
             {
                 this.captureElementReset();
-                return true;
+                return false;
             }
             return ret;
         }
@@ -315,7 +322,10 @@ string propertyName = "") => this.PropertyChanged?.Invoke(sender: this, e: new S
                     await this.semaphore.WaitAsync();
                     try
                     {
-                        await this.mediaCapture.StopRecordAsync();
+                        if (this.started)
+                        {
+                            await this.mediaCapture.StopRecordAsync();
+                        }
                         this.started = false;
                     }
                     finally
@@ -360,7 +370,7 @@ string propertyName = "") => this.PropertyChanged?.Invoke(sender: this, e: new S
                     }
                     var profile = Windows.Media.MediaProperties.MediaEncodingProfile.CreateMp4(quality: Windows.Media.MediaProperties.VideoEncodingQuality.Vga);
                     var folder = await StorageFolder.GetFolderFromPathAsync(path: this.videoFilePath);
-                    var file = await folder.CreateFileAsync(desiredName: string.Format("Snapshot-{0}.jpg", (long)node.timestamp));
+                    var file = await folder.CreateFileAsync(desiredName: string.Format("Snapshot-{0}.mp4", (long)node.timestamp));
                     await this.mediaCapture.StartRecordToStorageFileAsync(profile, file);
                     this.started = true;
                 }
