@@ -102,7 +102,7 @@ namespace tests
             Assert.Equal(new[] { 1, 2, 3 }, set.get());
         }
 
-        private static Recording makeEventRecording()
+        private static Recording makeEventRecording(string name = "participant 1")
         {
             var node = Guid.NewGuid();
             var events = new List<EventSample> {
@@ -113,7 +113,7 @@ namespace tests
             var fixations = new List<Fixation> {
                 new Fixation { pos = new Point2d(0.25, -0.5), tStartUS = new TimePointUS(1_200_000), tEndUS = new TimePointUS(1_320_500) }
             };
-            return new Recording("participant 1", Path.GetTempPath(), DateTime.Now, TimeSpan.FromSeconds(2), 1, events, null, new ETPreprocessedData(fixations));
+            return new Recording(name, Path.GetTempPath(), DateTime.Now, TimeSpan.FromSeconds(2), 1, events, null, new ETPreprocessedData(fixations));
         }
 
         private static void withDecimalComma(Action action)
@@ -171,6 +171,11 @@ namespace tests
             Assert.Equal("participant 1;1200000;FX;;;;;120,500;0,250;-0,500;", lines[1]);
             Assert.StartsWith("participant 1;2000000;EV;", lines[3]);
             Assert.EndsWith(";2;key;Space;;;;", lines[3]);
+
+            // A value holding the separator stays one quoted cell.
+            using (TableExporter exporter = TableExporterFactory.create(path, false))
+                exporter.export(makeEventRecording("participant; 1"));
+            Assert.StartsWith("\"participant; 1\";1200000;FX;", File.ReadAllLines(path)[1]);
             File.Delete(path);
         }
     }

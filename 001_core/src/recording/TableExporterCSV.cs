@@ -47,10 +47,19 @@ namespace core.recording
             core.util.Assert.assert(row.Count == this._columns.Count, "#TableExporterCSV.write(TableExporter.Row)@174", "Number of columns and given row size mismatch!", "Row columns in recorder change while writing. (recording.TableExporterCSV.write)", 57);
             for (int i = 0; i < row.Count; i++)
             {
-                this._writer.Write(this._columns[i].format(row[i]));
+                this._writer.Write(this.escape(this._columns[i].format(row[i])));
                 this._writer.Write(';');
             }
             this._writer.WriteLine();
+        }
+
+        private string escape(string text)
+        {
+            if (text.IndexOfAny(new char[] { ';', '"', '\r', '\n' }) < 0)
+            {
+                return text;
+            }
+            return "\"" + text.Replace("\"", "\"\"") + "\"";
         }
     }
 }
