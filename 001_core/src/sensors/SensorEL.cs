@@ -246,6 +246,7 @@ namespace core.sensors
             catch (Exception e)
             {
                 Logging.error(this, LogTag.Sensor, "sensor.msg.failed_to_stop_recording" + e.ToUserString(), "EL sensor couldn't be updated", "EL sensor error", 268);
+                return false;
             }
 
             return true;
@@ -443,11 +444,13 @@ namespace core.sensors
         {
             Logging.info(this, LogTag.Sensor, "stopping recording EL data", "user pressed the 'record'-button in the 'sensors'-panel", "EL sensor status", 511);
 
+            bool finalized = this.finalizeFile();
+
             if (this.isLoaded == false) return false;
             if (this.isConnected == false) return false;
             if (this._started == false) return false;
 
-            return this.finalizeFile();
+            return finalized;
         }
 
         public override bool LogEvent(EventSample node)
@@ -575,15 +578,16 @@ namespace core.sensors
                 return false;
             }
 
-            this.el.Stop();
-            this._started = false;
-
             try
             {
+                this.el.Stop();
+                this._started = false;
+
                 this.el.SetActiveScreenByIndex(this.lastCalIndex);
             }
             catch(eyelogic.ELException e)
             {
+                this._started = false;
                 this.emitSensorErrorEvent(Tx.t["sensor.el.msg.start_failed"], e.ToUserString(), e.Error);
                 return false;
             }
@@ -761,7 +765,8 @@ namespace core.sensors
                 return false;
             }
 
-            if (this.getActiveScreen().id == screenID)
+            eyelogic.ELCsApi.ScreenConfig activeScreen = this.getActiveScreen();
+            if (activeScreen != null && activeScreen.id == screenID)
             {
                 return true;
             }
