@@ -187,6 +187,16 @@ namespace tests
                 Assert.NotEmpty(data.samples);
                 Assert.Subset(recorded, new HashSet<long>(data.samples.Select(g => g.timestampMicroSec)));
                 Assert.Equal("stimulus", Assert.Single(data.nodes).value);
+
+                // Disconnecting the started tracker stops its samples.
+                int delivered = 0;
+                ((SensorEL)sensors[0]).GazeSampleEvent += (_, _) => delivered++;
+                Assert.True(sensors[0].Start());
+                Assert.True(sensors[0].Disconnect());
+                await Task.Delay(50);
+                int afterDisconnect = delivered;
+                await Task.Delay(100);
+                Assert.Equal(afterDisconnect, delivered);
             }
             finally
             {

@@ -180,6 +180,7 @@ namespace core.sensors
         public override bool Unload()
         {
             Logging.info(this, LogTag.Sensor, "wM3FeY", "EvzknY", "8n4xcJ");
+            timer.Stop();
             started = false;
             return true;
         }
@@ -199,6 +200,7 @@ namespace core.sensors
         {
             Logging.info(this, LogTag.Sensor, "yjh6Nt", "HNGgXi", "VvVbef");
 
+            timer.Stop();
             connected = false;
             calibrated = false;
             started = false;
