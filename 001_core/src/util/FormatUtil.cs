@@ -54,7 +54,7 @@ namespace core.util
             if (dateTime == DateTime.MinValue)
                 return null;
 
-            return dateTime.ToString(settings.Default.ExportDateTimeFormat);
+            return dateTime.ToString(settings.Default.ExportDateTimeFormat, settings.Default.ExportFormatCulture);
 
         }
 
