@@ -52,7 +52,7 @@ namespace core.util
             bool ret = false;
             try
             {
-                using (var file = new FileStream(fileName, FileMode.OpenOrCreate, FileAccess.Write, FileShare.None))
+                using (var file = new FileStream(fileName, FileMode.Create, FileAccess.Write, FileShare.None))
                 {
                     using (var proc = Process.GetCurrentProcess())
                     {
