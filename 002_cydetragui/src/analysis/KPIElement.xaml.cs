@@ -179,6 +179,7 @@ namespace cydetra.gui.analysis {
                 participants += 1;
 
                 data.FirstEntry = TimeSpan.Zero;
+                bool hasEntered = false;
 
                 TimeSpan? lastNotContainedTime = null;
                 TimeSpan? currentEntryTime = null;
@@ -190,7 +191,8 @@ namespace cydetra.gui.analysis {
 
                     // First entry of the participant
                     if (isContained(point.position)) {
-                        if (data.FirstEntry == TimeSpan.Zero) {
+                        if (!hasEntered) {
+                            hasEntered = true;
                             totalEntrys += 1;
                             globalEntrySum += point.timeMilliSec;
                             data.FirstEntry = point.timeMilliSec;
