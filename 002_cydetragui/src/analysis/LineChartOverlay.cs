@@ -82,8 +82,18 @@ namespace cydetra.gui.analysis {
                 }
 
                 var maxY = double.MinValue;
-                foreach (var sample in recording.eyeTrackingData.samples)
-                    maxY = Math.Max(maxY, sample.porRaw.x);
+                foreach (var sample in recording.eyeTrackingData.samples) {
+                    var sampleTimeUS = new TimePointUS(sample.timestampMicroSec);
+                    if (startStimulus < sampleTimeUS && sampleTimeUS < endStimulus &&
+                        sample.porRaw.x != double.MinValue && sample.porRaw.y != double.MinValue) {
+                        var pointOnStimulus = stimulusPxConverter.toPx(
+                            transformationMatrixRecording.toS(new Point2d(sample.porRaw.x, sample.porRaw.y)));
+                        maxY = Math.Max(maxY, Math.Sqrt(
+                            Math.Pow(pointOnStimulus.x, 2)
+                            + Math.Pow(pointOnStimulus.y, 2)
+                        ));
+                    }
+                }
 
                 var scale = height / maxY;
 
