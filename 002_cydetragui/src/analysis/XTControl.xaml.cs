@@ -86,7 +86,7 @@ namespace cydetra.gui.analysis
             }
 
             TimeSpan stimulusLength;
-            if (selectedRecording == null)
+            if (selectedRecording == null || selectedRecording.lslData == null)
             {
                 if (recordings.Count == 0)
                     return;
