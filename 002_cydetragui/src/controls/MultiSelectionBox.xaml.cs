@@ -413,9 +413,10 @@ namespace cydetra.gui.controls
             bool parsedSelection = ParseUtil.parseKey(_items, selection, out var selControlKey, out var selConcreteKey);
             if (selection == "... ms")
             {
-                if (ParseUtil.isTimeValid(ComboTextBoxContent + "ms"))
+                if (ParseUtil.isTimeValid(ComboTextBoxContent) && ParseUtil.parseTime(ComboTextBoxContent, out var time))
                 {
-                    addItem(ComboTextBoxContent + "ms");
+                    addItem(string.Format("{0:F0} ms", time.TotalMilliseconds));
+                    ComboTextBoxContent = string.Empty;
                 }
             }
             else if (selControlKey != Key.None && selConcreteKey == Key.None)
