@@ -33,6 +33,8 @@ namespace cydetra.gui.controls
             _optionsBox = new ComboBox() { HorizontalAlignment = HorizontalAlignment.Stretch };
             _optionsBox.SelectionChanged += onOptionSelectionChanged;
 
+            _valueBox = new TextBox() { HorizontalAlignment = HorizontalAlignment.Stretch };
+
             _optionsButton = new ToggleButtonUserControl()
             {
                 HorizontalAlignment = HorizontalAlignment.Right,
