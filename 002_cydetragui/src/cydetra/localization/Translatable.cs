@@ -17,7 +17,7 @@ namespace cydetra.localization
         {
             _keyString = keyString;
             _args = formatArgs;
-            TranslationSource.instance.PropertyChanged += onLanguageChanged;
+            PropertyChangedEventManager.AddHandler(TranslationSource.instance, onLanguageChanged, string.Empty);
         }
 
         private void onLanguageChanged(object sender, PropertyChangedEventArgs e)
