@@ -493,10 +493,9 @@ namespace cydetra.gui.design
                 }
             }
 
-            if (prevActiveID != null)
+            if (prevActiveID != null && _nodeElementsMap.TryGetValue(prevActiveID.Value, out GraphEditorNode prevActiveNode))
             {
-                Assert.assert(_nodeElementsMap.ContainsKey(prevActiveID.Value));
-                activateNode(_nodeElementsMap[prevActiveID.Value]);
+                activateNode(prevActiveNode);
             }
         }
 
