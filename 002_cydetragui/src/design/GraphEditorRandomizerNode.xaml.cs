@@ -212,6 +212,7 @@ namespace cydetra.gui.design
             {
                 // Unlike the animated branch, this adds the raw offsetY with no scaling or
                 // clamping.
+                BeginAnimation(HeightProperty, null);
                 Height = ActualHeight + offsetY;
             }
         }
