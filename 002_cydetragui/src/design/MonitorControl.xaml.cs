@@ -17,13 +17,25 @@ namespace cydetra.gui.design
         {
             InitializeComponent();
 
-            DisplayListener.instance.displaySettingsChangeEvent +=
-                (_, args) => { resetMonitorVisualizationInvoke(args); };
+            DisplayListener.instance.displaySettingsChangeEvent += onDisplaySettingsChanged;
+            Unloaded += onUnloaded;
             _allMonitorControls = new List<MonitorSubControl>();
+        }
+
+        private void onDisplaySettingsChanged(object sender, DisplayListener.DisplayNativeEventArgs args)
+        {
+            resetMonitorVisualizationInvoke(args);
+        }
+
+        private void onUnloaded(object sender, System.Windows.RoutedEventArgs e)
+        {
+            DisplayListener.instance.displaySettingsChangeEvent -= onDisplaySettingsChanged;
         }
 
         private void onLoaded(object sender, System.Windows.RoutedEventArgs e)
         {
+            DisplayListener.instance.displaySettingsChangeEvent -= onDisplaySettingsChanged;
+            DisplayListener.instance.displaySettingsChangeEvent += onDisplaySettingsChanged;
             resetMonitorVisualization(DisplayListener.instance.getDisplays());
         }
 
