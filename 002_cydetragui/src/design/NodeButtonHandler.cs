@@ -34,7 +34,9 @@ namespace cydetra.gui.design {
 
         public void selectNext () {
             if ((_selectedIndex + 1) < _buttons.Count) {
-                _buttons[_selectedIndex].node.setDeactivateStyle();
+                if (hasSelection) {
+                    _buttons[_selectedIndex].node.setDeactivateStyle();
+                }
                 _selectedIndex++;
                 _buttons[_selectedIndex].node.setActivateStyle();
             }
