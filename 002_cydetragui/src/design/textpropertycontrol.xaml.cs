@@ -160,7 +160,7 @@ namespace cydetra.gui.design
                 if (buttonUnderline.IsChecked.HasValue)
                     if (buttonUnderline.IsChecked.Value)
                     {
-                        var textDecorations = _richTextBox.Selection.GetPropertyValue(Inline.TextDecorationsProperty) as TextDecorationCollection;
+                        var textDecorations = _richTextBox.Selection.GetPropertyValue(Inline.TextDecorationsProperty) as TextDecorationCollection ?? new TextDecorationCollection();
                         if (textDecorations != null)
                         {
                             textDecorations = new TextDecorationCollection(textDecorations);
@@ -170,7 +170,7 @@ namespace cydetra.gui.design
                     }
                     else
                     {
-                        var textDecorations = _richTextBox.Selection.GetPropertyValue(Inline.TextDecorationsProperty) as TextDecorationCollection;
+                        var textDecorations = _richTextBox.Selection.GetPropertyValue(Inline.TextDecorationsProperty) as TextDecorationCollection ?? new TextDecorationCollection();
                         if (textDecorations != null)
                         {
                             var collection = new TextDecorationCollection(textDecorations);
