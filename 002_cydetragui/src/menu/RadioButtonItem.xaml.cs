@@ -53,7 +53,7 @@ namespace cydetra.gui.menu
                 "IsChecked",
                 typeof(bool),
                 typeof(RadioButtonItem),
-                new FrameworkPropertyMetadata(null)
+                new FrameworkPropertyMetadata(false)
             );
 
         /// <summary>
