@@ -22,7 +22,7 @@ namespace cydetra.gui.misc
         /// <summary>
         /// Inicializa o campo de texto de descrição
         /// </summary>
-        public static readonly DependencyProperty TextProperty = DependencyProperty.Register("CheckBoxTextBinding", typeof(string), typeof(CheckBoxControl));
+        public static readonly DependencyProperty TextProperty = DependencyProperty.Register(nameof(Text), typeof(string), typeof(CheckBoxControl));
 
         /// <summary>
         /// Obtem ou define o texto de descrição
