@@ -961,7 +961,7 @@ namespace cydetra.gui.project
                 case ModifiableElement.ModificationTask.leftbottom:
                 case ModifiableElement.ModificationTask.left:
                     Assert.assert(_isResizing == false);
-                    if (!activeElement.resizable) return;
+                    if (!activeElement.resizable) { _task = ModifiableElement.ModificationTask.none; return; }
                     _isResizing = true;
                     // Start values for computeResizedRectPx and the drag; every later move is
                     // measured against these.
@@ -1066,9 +1066,9 @@ namespace cydetra.gui.project
             Assert.assert(element.child is AoiElement || element.child is KPIElement || !activeNode.readOnly);
 
             Vector delta = e.args.GetPosition(_stimulusCanvas) - _initialClickPosition;
-            // Returns when the X and Y offsets sum to zero, e.g. with the pointer back on the
+            // Returns when the X and Y offsets are both zero, e.g. with the pointer back on the
             // press point.
-            if (delta.X + delta.Y == 0.0) return;
+            if (delta.X == 0.0 && delta.Y == 0.0) return;
 
             if (_isDragging)
             {
