@@ -131,6 +131,8 @@ namespace cydetra.gui.project {
             } else {
                 ToolTipService.SetShowOnDisabled(Knob, false);
                 ToolTipService.SetShowOnDisabled(Splint, false);
+                Knob.ToolTip = null;
+                Splint.ToolTip = null;
             }
         }
 
@@ -161,7 +163,8 @@ namespace cydetra.gui.project {
                     _movementStoryboard.Children.Add(movement);
                     Storyboard.SetTargetProperty(movement, new PropertyPath(Window.LeftProperty));
                     Storyboard.SetTargetName(movement, Knob.Name);
-                    _movementStoryboard.Completed +=
+                    _movementStoryboard.Completed -= _movementCompleted;
+                    _movementCompleted =
                         new EventHandler((Object o, EventArgs s) => {
                             lock (_storyboardLock) {
                                 if (this.IsEnabled && this._isActive) {
@@ -171,6 +174,7 @@ namespace cydetra.gui.project {
                                 }
                             }
                         });
+                    _movementStoryboard.Completed += _movementCompleted;
                     _movementStoryboard.Begin(this, true);
                     return;
                 }
@@ -222,7 +226,8 @@ namespace cydetra.gui.project {
                     _movementStoryboard.Children.Add(movement);
                     Storyboard.SetTargetProperty(movement, new PropertyPath(Window.LeftProperty));
                     Storyboard.SetTargetName(movement, Knob.Name);
-                    _movementStoryboard.Completed +=
+                    _movementStoryboard.Completed -= _movementCompleted;
+                    _movementCompleted =
                         new EventHandler((Object o, EventArgs s) => {
                             lock (_storyboardLock) {
                                 if (this.IsEnabled && !this._isActive) {
@@ -232,6 +237,7 @@ namespace cydetra.gui.project {
                                 }
                             }
                         });
+                    _movementStoryboard.Completed += _movementCompleted;
                     _movementStoryboard.Begin(this, true);
                     return;
                 }
@@ -272,7 +278,8 @@ namespace cydetra.gui.project {
                     _movementStoryboard.Children.Add(movement);
                     Storyboard.SetTargetProperty(movement, new PropertyPath(Window.LeftProperty));
                     Storyboard.SetTargetName(movement, Knob.Name);
-                    _movementStoryboard.Completed +=
+                    _movementStoryboard.Completed -= _movementCompleted;
+                    _movementCompleted =
                         new EventHandler((Object o, EventArgs s) => {
                             lock (_storyboardLock) {
                                 if (!this.IsEnabled && !this._isActive) {
@@ -282,6 +289,7 @@ namespace cydetra.gui.project {
                                 }
                             }
                         });
+                    _movementStoryboard.Completed += _movementCompleted;
                     this._isActive = false;
                     _movementStoryboard.Begin(this, true);
                     return;
@@ -333,6 +341,7 @@ namespace cydetra.gui.project {
         double _rightPosition    = 0;
         Duration _movementDuration = TimeSpan.FromMilliseconds(100);
         Storyboard _movementStoryboard = new Storyboard();
+        EventHandler _movementCompleted;
 
         public ToggleButtonUserControl() {
             this.InitializeComponent();
@@ -371,7 +380,7 @@ namespace cydetra.gui.project {
                 return;
             } else {
                 this._isActive = false;
-                this.IsEnabled = false;
+                this.IsEnabled = true;
                 disable(false);
                 return;
             }
