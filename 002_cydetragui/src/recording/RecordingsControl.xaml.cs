@@ -66,6 +66,7 @@ namespace cydetra.gui.recording
             Logging.info(this);
 
             _project = project;
+            updateRecordingList();
         }
 
         private void onLoaded(object sender, RoutedEventArgs e)
