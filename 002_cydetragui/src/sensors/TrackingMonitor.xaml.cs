@@ -103,7 +103,7 @@ namespace cydetra.gui.sensors
         //=====================================================================
         public void onGazeSample(Object sensor, GazeSample sample)
         {
-            if ((DateTime.Now - timeOld).Milliseconds > 20)
+            if ((DateTime.Now - timeOld).TotalMilliseconds > 20)
             {
 
                 // Create sample structures from the gaze sample:
@@ -253,13 +253,13 @@ namespace cydetra.gui.sensors
                 TrackingMonitor.Validity distanceLabelValidity = TrackingMonitor.Validity.Valid;
 
                 // check if we have a new sample
-                if (args.ValidSample && IsValid(leftSample) && IsValid(rightSample))
+                if (args.ValidSample && (IsValid(leftSample) || IsValid(rightSample)))
                 {
                     // compute distance and distance delta to help the algorithm tracking the other eye if one is lost
                     if (args.Sample.left.basePoint.z != double.MinValue && args.Sample.right.basePoint.z != double.MinValue)
                     {
                         Distance = (args.Sample.left.basePoint.z + args.Sample.right.basePoint.z) / 20.0;
-                        DistanceDelta = (args.Sample.left.basePoint.z - args.Sample.right.basePoint.z) / 10.0;
+                        DistanceDelta = (args.Sample.left.basePoint.z - args.Sample.right.basePoint.z) / 20.0;
                     }
                     else if (args.Sample.left.basePoint.z != double.MinValue)
                     {
