@@ -40,7 +40,7 @@ namespace cydetra.gui.stimulus {
 
 		public void loadVideo(string videoPath) {
 			if(!string.IsNullOrEmpty(videoPath) && System.IO.File.Exists(videoPath)) {
-				Uri videoUri = new(videoPath);
+				Uri videoUri = new(System.IO.Path.GetFullPath(videoPath));
 				videoPlayer.Source = videoUri;
 				videoPlayer.Position = TimeSpan.Zero;
 
