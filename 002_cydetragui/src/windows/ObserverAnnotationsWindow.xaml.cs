@@ -179,12 +179,14 @@ namespace cydetra.gui.windows
                 {
                     _cancelTokenSource.Cancel();
                     _cancelTokenSource.Dispose();
+                    if (_ELSensor != null)
+                        _ELSensor.GazeSampleEvent -= onELSensorGazeSample;
                 }
 				_cancelTokenSource = null;
 			}
 			if (_updateTask != null)
 			{
-                if (disposing)
+                if (disposing && _updateTask.IsCompleted)
                     _updateTask.Dispose();
 				_updateTask = null;
 			}
