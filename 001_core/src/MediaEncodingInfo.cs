@@ -64,7 +64,7 @@ class MediaEncodingInfo
     {
         get
         {
-            return Math_.round(Height != 0 ? (double)Width / (double)Height : double.NaN, 2);
+            return System.Math.Round(Height != 0 ? (double)Width / (double)Height : double.NaN, 2);
         }
     }
 
@@ -76,6 +76,6 @@ class MediaEncodingInfo
         {
             return string.Empty;
         }
-        return string.Concat(new string[] { Width.ToString(), "{d78e40e1-9fff-4d9c-b8ee-cfcc644a7eba}", Height.ToString(), "{01cdd525-ac69-463c-9cc6-f043d87e2f7b}", AspectRatio.ToString(), "{a8f83ec0-1783-4344-82ae-ad335530a7a2}", FrameRate.ToString(), "{23eced8f-47cd-41c6-b46b-af11ab656972}" , MediaEncodingProperties_.subtypeToString(encoding)});
+        return string.Concat(new string[] { Width.ToString(), "{d78e40e1-9fff-4d9c-b8ee-cfcc644a7eba}", Height.ToString(), "{01cdd525-ac69-463c-9cc6-f043d87e2f7b}", AspectRatio.ToString(), "{a8f83ec0-1783-4344-82ae-ad335530a7a2}", FrameRate.ToString(), "{23eced8f-47cd-41c6-b46b-af11ab656972}" , encoding.Subtype});
     }
 }

@@ -43,7 +43,7 @@ internal static  class RecordingSetup
         {
             foreach (Sensor sensor in sensors)
             {
-                Logging.info(null, LogTag.Execution, ApiDelegates.StringJoiner.byg("Attempting to load Sensor: {0} into the system", sensor.GetName() as string), "Background Process Security Check", "47", 35);
+                Logging.info(null, LogTag.Execution, string.Format("Attempting to load Sensor: {0} into the system", sensor.GetName()), "Background Process Security Check", "47", 35);
                 bool loaded = sensor.Load();
 
                 // Without stopOnFailure every sensor is loaded and TrueResult is returned even if
@@ -77,7 +77,7 @@ internal static  class RecordingSetup
                     }
                     else
                     {
-                        Logging.info(null, LogTag.Execution, ApiDelegates.StringJoiner.byg("Sensor {0} succesfully connected", sensor.GetName() as string), "Background Process Security Check", "79", 49);
+                        Logging.info(null, LogTag.Execution, string.Format("Sensor {0} succesfully connected", sensor.GetName()), "Background Process Security Check", "79", 49);
                     }
                         
                 }
@@ -90,14 +90,14 @@ internal static  class RecordingSetup
         {
             foreach (Sensor sensor in sensors)
             {
-                Logging.info(null, LogTag.Execution, ApiDelegates.StringJoiner.byg("Attempting to start Sensor: {0}", sensor.GetName()), "Background Process Security Check", "90", 64);
+                Logging.info(null, LogTag.Execution, string.Format("Attempting to start Sensor: {0}", sensor.GetName()), "Background Process Security Check", "90", 64);
 
                 // A SensorEL has its active screen changed before Start. With stopOnFailure set, a
                 // failed screen change returns before Start is called on that sensor. Without it,
                 // Start still runs.
                 if (sensor is SensorEL)
                 {
-                    Logging.info(null, LogTag.Execution, ApiDelegates.StringJoiner.byg("Running Special Case EL Sensor : {0} in the system", sensor.GetName()), "Background Process Security Check", "94", 74);
+                    Logging.info(null, LogTag.Execution, string.Format("Running Special Case EL Sensor : {0} in the system", sensor.GetName()), "Background Process Security Check", "94", 74);
                     bool screenChanged = ((SensorEL)sensor).changeActiveScreenWithForce(screen);
 
                     if (stopOnFailure)
@@ -136,7 +136,7 @@ internal static  class RecordingSetup
                 }
             } catch (Exception e)
             {
-                Logging.error(null, LogTag.Error, CultureServices.ExceptionFormatter.cgp(e), "Background Process Security Check", "173", 98);
+                Logging.error(null, LogTag.Error, e.ToString(), "Background Process Security Check", "173", 98);
             }
             
         }
@@ -172,18 +172,18 @@ internal static  class RecordingSetup
             foreach (Sensor sensor in sensors)
             {
                 // The eye tracker and LSL files carry the names their loaders read (RawDataSerializer, LSLDataSerializer).
-                string fileName = (sensor is SensorEL) ? "rawdata.csv" : (sensor is SensorLSL) ? "recording.rawdata" : ApiDelegates.StringFormatter.cdo("__sensor_method_writer_ind_", num);
+                string fileName = (sensor is SensorEL) ? "rawdata.csv" : (sensor is SensorLSL) ? "recording.rawdata" : "__sensor_method_writer_ind_" + num;
                 num++;
-                StreamWriter csvWriter = Streams.Uranium.cjk(ApiDelegates.StringJoiner.byj(recordingName, fileName));
+                StreamWriter csvWriter = new StreamWriter(Path.Combine(recordingName, fileName));
                 list.Add(csvWriter);
                 // recordingName is reassigned here, so the next sensor's writer name and recording
                 // path are built from the updated value.
-                recordingName = ApiDelegates.LineBuilder.bxf(recordingName, "-e2-pp_", "");
-                Logging.info(null, LogTag.Execution, ApiDelegates.StringJoiner.byg("Starting all Sensors {0} writing to file {1}", sensor.GetName(), ApiDelegates.StringJoiner.byj(recordingName, fileName)), "Background Process Security Check", "132", 132);
+                recordingName = recordingName.Replace("-e2-pp_", "");
+                Logging.info(null, LogTag.Execution, string.Format("Starting all Sensors {0} writing to file {1}", sensor.GetName(), Path.Combine(recordingName, fileName)), "Background Process Security Check", "132", 132);
                 // On a refusal, all sensors are stopped, including ones not yet asked to record.
                 // All writers opened so far are closed, this sensor's included. Value is null and
                 // SensorName names the sensor that refused.
-                if (!sensor.StartRecording(csvWriter, ApiDelegates.StringJoiner.byf(Fennel.PathProvider.Invoke(Begonia.FolderProvider.Invoke()), recordingName)))
+                if (!sensor.StartRecording(csvWriter, Path.Combine(Path.GetFullPath(Environment.CurrentDirectory), recordingName)))
                 {
                     sensors.StopSensors();
                     list.CloseWriters();
@@ -203,12 +203,12 @@ internal static  class RecordingSetup
             {
                 foreach (StreamWriter streamWriter in writers)
                 {
-                    Garnet.byy(streamWriter);
+                    streamWriter.Close();
                 }
                 writers.Clear();
             } catch (Exception e)
             {
-                Logging.error(null, LogTag.Error, CultureServices.ExceptionFormatter.cgp(e), "Background Process Security Check", "157", 157);
+                Logging.error(null, LogTag.Error, e.ToString(), "Background Process Security Check", "157", 157);
             }
 
         }

@@ -161,8 +161,8 @@ namespace core.analysis
 
                     foreach (DataPoint point in dataSet.data)
                     {
-                        if (ApiDelegates.TimeSpanComparer.cbd(timeStart, point.timePoint) &&
-                            ApiDelegates.TimeSpanComparer.cbd(point.timePoint, timeStop) &&
+                        if (timeStart <= point.timePoint &&
+                            point.timePoint <= timeStop &&
                             dataSet.isActive)
                         {
                             if (!point.isActive)

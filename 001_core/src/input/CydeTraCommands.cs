@@ -133,7 +133,7 @@ namespace core.input
                     
                 string s1 = ((FrameworkElement)sender).Name;
 					
-				core.engine.ApplicationEngine.instance.currentNotification = Vault.Lithium.buy(new string[]{Module1.vz<string>(1807103863 ^ (int)state.ctc(5, 2183298887u)), s, Module1.vz<string>(1674699782 ^ (int)state.ctc(1, 2217824248u)), s1, Module1.vy<string>(1748902769 ^ (int)state.ctc(4, 2715255847u))});
+				core.engine.ApplicationEngine.instance.currentNotification = string.Concat(new string[]{Module1.vz<string>(1807103863 ^ (int)state.ctc(5, 2183298887u)), s, Module1.vz<string>(1674699782 ^ (int)state.ctc(1, 2217824248u)), s1, Module1.vy<string>(1748902769 ^ (int)state.ctc(4, 2715255847u))});
 		}
         
      

@@ -60,7 +60,7 @@ namespace core.presentation
             {
                 var biddy = new RandomState(1068535848);
                 Assert.assert(
-                    !Willow.byo.Invoke(blp), Module1.ResolveA<String>(-348936407 ^ (Int32)biddy.ctc(1, 3134748340)),
+                    !string.IsNullOrWhiteSpace(blp), Module1.ResolveA<String>(-348936407 ^ (Int32)biddy.ctc(1, 3134748340)),
                     Module1.vy<String>(-2023884773 ^ (Int32)biddy.ctc(6, 1773570169)),
                     Module1.wc<String>(-198688208 ^ (Int32)biddy.ctc(8, 2035987141)),
                     46

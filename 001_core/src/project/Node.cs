@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Runtime.Serialization;
 using System.Windows;
-using p = Inventory.Datura;
 using d = core.project;
 using c = core.system;
 using u = core.util;
@@ -92,7 +91,7 @@ namespace core.project
         private void init()
         {
             _uid = 0;
-            id = p.clk();
+            id = Guid.NewGuid();
             numSignals = 1;
             _xpos = 0;
             _ypos = 0;
@@ -124,7 +123,7 @@ namespace core.project
         public Node copyAnEquivalentFor(ExperimentSetup experiment)
         {
             var newNode = copySubClassFor(experiment);
-            newNode._name = (string)ApiDelegates.hq.cbr(name);
+            newNode._name = name;
             newNode._numSignals = numSignals;
             newNode._serializedConditionalActions = _serializedConditionalActions.ConvertAll((a) => a.clone());
 

@@ -98,7 +98,7 @@ namespace core.project
             /* Calibrate if they want that. */
             if (isCalibrationEnabled.asBoolean)
             {
-                int calibrationmethodindex = Quartz.bze.Invoke(calibrationmethod.selection);
+                int calibrationmethodindex = System.Convert.ToInt32(calibrationmethod.selection, System.Globalization.CultureInfo.InvariantCulture);
 
                 bool hasSucceeded;
                 /* Select calibration stimuli. */

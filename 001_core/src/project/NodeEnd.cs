@@ -1,9 +1,9 @@
+using System;
 using System.Runtime.Serialization;
 using System.Windows;
 using d = core.project;
 using c = core.system;
 using u = core.util;
-using p = Inventory.Feverfew;
 using core.presentation;
 
 namespace core.project
@@ -36,7 +36,7 @@ namespace core.project
         protected override Node copySubClassFor(ExperimentSetup experiment)
         {
             u::Assert.fail("There should be no End-type nodes remaining in a running experiment.");
-            throw p.cmj();
+            throw new InvalidOperationException();
         }
     }
 }

@@ -491,7 +491,7 @@ namespace core.project
 
 				default:
 					{
-						throw (ExceptionFactory.create(Tx.t["general.err.fault"]));
+						throw new System.IO.InvalidDataException(Tx.t["general.err.fault"]);
 					}
 			}
 
@@ -570,7 +570,7 @@ namespace core.project
 
 		#region Fields
 
-		private static readonly Color defaultBackgroundColor = Wrap.Colors_activeBorder();
+		private static readonly Color defaultBackgroundColor = System.Windows.SystemColors.ActiveBorderColor;
 
 		[DataMember(Name = "NodeState")]
 		private State _state;

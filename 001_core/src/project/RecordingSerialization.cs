@@ -7,7 +7,6 @@ using core.eventdetection;
 using core.sensors;
 using core.util;
 using core.vecmath;
-using Inventory;
 
 namespace core.project {
     public static class RecordingSerialization {
@@ -117,7 +116,7 @@ namespace core.project {
                     project.addRecording(recording, false);
                 } catch (Exception e) {
                     RandomState errorState = new RandomState(4055807320u);
-                    Logging.error(null, LogTag.PI, CultureServices.ExceptionFormatter.cgp.Invoke(e), Module1.wd<string>(-164527623 ^ (int)errorState.ctc(6, 96215480u)), Module1.vz<string>(2090776488 ^ (int)errorState.ctc(0, 2800522083u)), 147);
+                    Logging.error(null, LogTag.PI, e.ToString(), Module1.wd<string>(-164527623 ^ (int)errorState.ctc(6, 96215480u)), Module1.vz<string>(2090776488 ^ (int)errorState.ctc(0, 2800522083u)), 147);
                 }
             }
             project.notifyRecordingListChanged();
@@ -129,11 +128,11 @@ namespace core.project {
             RandomState state = new RandomState(2351448768u);
             using (BinaryReader binaryReader = new BinaryReader(File.Open(Path.Combine(directory.FullName, Module1.wa<string>(616163403 ^ (int)state.ctc(1, 832361518u))), FileMode.Open))) {
                 string text = binaryReader.ReadString();
-                if (Nutmeg.Matcher.Invoke(text, Module1.vz<string>(1427868902 ^ (int)state.ctc(4, 1027228205u)))) {
+                if (text.Contains(Module1.vz<string>(1427868902 ^ (int)state.ctc(4, 1027228205u)))) {
                     result = loadLegacyRecording(binaryReader, setup, directory.Name);
                 } else {
                     state = new RandomState(1496975437u);
-                    if (Nutmeg.Matcher.Invoke(text, Module1.wd<string>(-694861928 ^ (int)state.ctc(10, 1892612121u)))) {
+                    if (text.Contains(Module1.wd<string>(-694861928 ^ (int)state.ctc(10, 1892612121u)))) {
                         Recording recording = loadRecording(binaryReader, directory.Name);
                         recording.setSerialized();
                         result = recording;
@@ -158,7 +157,7 @@ namespace core.project {
             case 2:
                 return new ValueTuple<string, string, string>(Module1.wd<string>(671751228 ^ (int)state.ctc(0, 1053135987u)), string.Empty, info);
             }
-            throw Quandong.clw.Invoke(Tx.t[Module1.wg<string>(1164248774 ^ (int)state.ctc(9, 1379055009u))]);
+            throw new InvalidDataException(Tx.t[Module1.wg<string>(1164248774 ^ (int)state.ctc(9, 1379055009u))]);
         }
 
         private static Recording loadLegacyRecording(BinaryReader reader, ExperimentSetup setup, string directoryName) {
@@ -204,7 +203,7 @@ namespace core.project {
                 bool isInternal = reader.ReadBoolean();
                 if (!Guid.TryParse(nodeIdText, out Guid nodeID)) {
                     RandomState state = new RandomState(923707781u);
-                    throw Quandong.clw.Invoke(Tx.t[Module1.wh<string>(-96357126 ^ (int)state.ctc(0, 2404904366u))]);
+                    throw new InvalidDataException(Tx.t[Module1.wh<string>(-96357126 ^ (int)state.ctc(0, 2404904366u))]);
                 }
                 events.Add(EventSample.Load(timestamp, typeIdentifier, nodeID, nodeVersion, key, value, isInternal));
             }

@@ -22,7 +22,7 @@ namespace core.recording
                 double number = (double)value;
                 return number.ToString("F", format_info);
             }
-            return object_.ToString_(value);
+            return value.ToString();
         }
         
         public override EnumValue<CellValues> getDataType() {

@@ -8,16 +8,15 @@ using System.Threading;
 using System.Windows;
 using core.diagnostics;
 using core.system;
-using static ELCsApi.ApiBridge;
 
 namespace core.util
 {
     public static class Assert
     {
-        public static readonly string TRACE_FILE_PATH = file.join(ProductInfo.commonAppDir, TRACE_LOG_FILENAME);
+        public static readonly string TRACE_FILE_PATH = Path.Combine(ProductInfo.commonAppDir, TRACE_LOG_FILENAME);
 	    private const string TRACE_LOG_FILENAME = "assert.log";
 
-	    public static readonly string OLD_FILE_PATH = file.join(ProductInfo.commonAppDir, OLD_TRACE_LOG_FILENAME);
+	    public static readonly string OLD_FILE_PATH = Path.Combine(ProductInfo.commonAppDir, OLD_TRACE_LOG_FILENAME);
 	    private const string OLD_TRACE_LOG_FILENAME = "oldAssert.log";
 
         private const LogLevel TRACE_LOG_LEVEL = LogLevel.Info;
@@ -68,8 +67,15 @@ namespace core.util
 
         private static bool showYesNoDialog(string messageCaption, string message, string ending)
         {
-            return MessageBox.Show(message + separator.lineBreak + ending, messageCaption, MessageBoxButton.YesNo,
+            return MessageBox.Show(message + Environment.NewLine + ending, messageCaption, MessageBoxButton.YesNo,
                 MessageBoxImage.Error, MessageBoxResult.No) == MessageBoxResult.Yes;
+        }
+
+        // WPF is loaded only when this runs.
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private static void shutdownApplication()
+        {
+            Application.Current?.Dispatcher.Invoke(new Action(Application.Current.Shutdown));
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -79,9 +85,9 @@ namespace core.util
             var dataStringForLogFile = string.Concat(
                 message,
                 "StackTrace:",
-                separator.lineBreak,
+                Environment.NewLine,
                 new StackTrace(1, true).ToString(),
-                separator.lineBreak);
+                Environment.NewLine);
 
             assertLogWriter.WriteEntry(DateTime.Now, "ABORT", dataStringForLogFile, filePath, memberName, lineNumber);
 
@@ -93,7 +99,7 @@ namespace core.util
 
             close();
 
-            app.application?.Dispatcher.Invoke(new Action(app.application.Shutdown));
+            shutdownApplication();
         }
 
         /// <summary>
@@ -139,7 +145,7 @@ namespace core.util
             if (condition)
                 return;
 
-            var text = string.Concat(conditionExpr, separator.lineBreak, new StackTrace(1, true).ToString(), app.getUnixTimeStamp());
+            var text = string.Concat(conditionExpr, Environment.NewLine, new StackTrace(1, true).ToString(), DateTimeOffset.UtcNow.ToUnixTimeSeconds());
             assertLogWriter.WriteEntry(DateTime.Now, "FAIL", text, filePath, memberName, lineNumber);
 
             if (Debugger.IsAttached)
@@ -150,7 +156,7 @@ namespace core.util
 
             var caption = "Assertion Failed...";
             var message = string.Concat(
-                string.Format("File: {0} {1}", file.getFileName(filePath), lineNumber), separator.lineBreak,
+                string.Format("File: {0} {1}", Path.GetFileName(filePath), lineNumber), Environment.NewLine,
                 " Condition Expression : ", conditionExpr, "Continue Execution?");
             const string ending = "\n\nYes  : continue application\nNo : shutdown application";
 
@@ -176,17 +182,17 @@ namespace core.util
 
                 if (writeToLogFile)
                 {
-                    if (file.exists(TRACE_FILE_PATH))
+                    if (File.Exists(TRACE_FILE_PATH))
                     {
                         try
                         {
-                            file.delete(OLD_FILE_PATH);
-                            file.move(TRACE_FILE_PATH, OLD_FILE_PATH);
+                            File.Delete(OLD_FILE_PATH);
+                            File.Move(TRACE_FILE_PATH, OLD_FILE_PATH);
                         }
                         catch { }
                     }
                     logLevel = TRACE_LOG_LEVEL;
-                    streamWriter = file.createWriter(TRACE_FILE_PATH, false, Encoding.Default);
+                    streamWriter = new StreamWriter(TRACE_FILE_PATH, false, Encoding.Default);
                     streamWriter.AutoFlush = false;
                     streamWriter.Flush();
                 }
@@ -204,15 +210,15 @@ namespace core.util
             public void WriteEntry(DateTime entryTime, string logType, string fullMessage, string filePath,
                 string memberName, int lineNumber)
             {
-                var fileName = file.getFileName(filePath);
+                var fileName = Path.GetFileName(filePath);
                 if (32 < fileName.Length)
                     fileName = fileName.Substring(0, 32);
 
                 if (32 < memberName.Length)
                     memberName = memberName.Substring(0, 32);
 
-                if (!fullMessage.EndsWith(separator.lineBreak))
-                    fullMessage += separator.lineBreak;
+                if (!fullMessage.EndsWith(Environment.NewLine))
+                    fullMessage += Environment.NewLine;
 
                 logType += ":";
 
@@ -253,7 +259,7 @@ namespace core.util
 
                     CloseWriter();
 
-                    app.application?.Dispatcher.Invoke(new Action(app.application.Shutdown));
+                    shutdownApplication();
                 }
             }
 
