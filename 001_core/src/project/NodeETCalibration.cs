@@ -151,11 +151,11 @@ namespace core.project
 
         protected override Node copySubClassFor(ExperimentSetup experiment)
         {
-            NodeETCalibration reax = new NodeETCalibration(eyeTracerELAdapter);
-            reax.initProject(experiment.project);
-            copySettings(this, reax);
+            NodeETCalibration copy = new NodeETCalibration(eyeTracerELAdapter);
+            copy.initProject(experiment.project);
+            copySettings(this, copy);
 
-            return reax;
+            return copy;
         }
 
         private static void copySettings(NodeETCalibration source, NodeETCalibration target)

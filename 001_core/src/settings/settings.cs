@@ -22,109 +22,109 @@ namespace core.settings
         public event EventHandler Changed;
 
         [DataMember(Name="Location")]
-        Point? ahb;
+        Point? _location;
         public Point location
         {
-            get => ahb ?? new Point(double.NaN, double.NaN);
+            get => _location ?? new Point(double.NaN, double.NaN);
             set
             {
                 Assert.assert(value != null);
 
-                if (ahb.Equals(value))
+                if (_location.Equals(value))
                     return;
 
-                ahb = value;
+                _location = value;
                 Changed?.Invoke(this, EventArgs.Empty);
             }
         }
 
         [DataMember(Name="Size")]
-        Size? ahc;
+        Size? _size;
         public Size size
         {
-            get => ahc ?? Default.ApplicationSize;
+            get => _size ?? Default.ApplicationSize;
             set
             {
                 Assert.assert(value != null);
 
-                if (ahc.Equals(value))
+                if (_size.Equals(value))
                     return;
 
-                ahc = value;
+                _size = value;
                 Changed?.Invoke(this, EventArgs.Empty);
             }
         }
 
         [DataMember(Name="WindowState")]
-        WindowState? ahd;
+        WindowState? _windowState;
         public WindowState windowState
         {
-            get => (ahd ?? WindowState.Normal);
+            get => (_windowState ?? WindowState.Normal);
             set
             {
-                if (ahd.HasValue && ahd.Equals(value))
+                if (_windowState.HasValue && _windowState.Equals(value))
                     return;
 
-                ahd = value;
+                _windowState = value;
                 Changed?.Invoke(this, EventArgs.Empty);
             }
         }
 
         [DataMember(Name="DisplaySelected")]
-        string ahe;
+        string _display;
         public string display
         {
-            get => (ahe ?? Default.Display);
+            get => (_display ?? Default.Display);
             set
             {
-                if (!string.Equals(ahe, value))
+                if (!string.Equals(_display, value))
                 {
-                    ahe=value;
+                    _display=value;
                     Changed?.Invoke(this,EventArgs.Empty);
                 }
             }
         }
 
         [DataMember(Name="LanguageSelected")]
-        string ahf;
+        string _language;
         public string language
         {
-            get => (ahf ?? Default.UICulture.ToString());
+            get => (_language ?? Default.UICulture.ToString());
             set
             {
-                if (!string.Equals(ahf, value))
+                if (!string.Equals(_language, value))
                 {
-                    ahf = value;
+                    _language = value;
                     Changed?.Invoke(this, EventArgs.Empty);
                 }
             }
         }
 
         [DataMember(Name="DefaultExportLocation")]
-        string ahg;
+        string _exportLocation;
         public string exportLocation
         {
-            get => (ahg ?? GetFolderPath(Default.ExportLocation));
+            get => (_exportLocation ?? GetFolderPath(Default.ExportLocation));
             set
             {
-                if (!string.Equals(ahg, value))
+                if (!string.Equals(_exportLocation, value))
                 {
-                    ahg=value;
+                    _exportLocation=value;
                     Changed?.Invoke(this,EventArgs.Empty);
                 }
             }
         }
 
         [DataMember(Name="ExportFilterIndex")]
-        int? ahh;
+        int? _exportFilterIndex;
         public int exportFilterIndex
         {
-            get => ahh ?? 1;
+            get => _exportFilterIndex ?? 1;
             set
             {
-                if (ahh.GetValueOrDefault()!=value || ahh==null)
+                if (_exportFilterIndex.GetValueOrDefault()!=value || _exportFilterIndex==null)
                 {
-                    ahh = value;
+                    _exportFilterIndex = value;
                     Changed?.Invoke(this, EventArgs.Empty);
                 }
             }
@@ -140,27 +140,27 @@ namespace core.settings
 
         public ApplicationSettings()
         {
-            ahk();
-            ahl();
+            createHotkeys();
+            subscribeHotkeys();
         }
 
         [OnDeserializing]
-        void ahi(StreamingContext a)
+        void onDeserializing(StreamingContext a)
         {
-            ahk();
+            createHotkeys();
         }
 
         [OnDeserialized]
-        void ahj(StreamingContext a)
+        void onDeserialized(StreamingContext a)
         {
-            ahl();
+            subscribeHotkeys();
         }
 
-        void ahk()
+        void createHotkeys()
         {
             hotkeys = new ApplicationHotkeys();
         }
-        void ahl()
+        void subscribeHotkeys()
         {
             // subscribes to the changed event of hotkeys 
             hotkeys.Changed += (a, b) => Changed?.Invoke(this, EventArgs.Empty);

@@ -13,7 +13,7 @@ using System.Windows;
 
 namespace core.vecmath {
 	public struct Rect2d {
-		const MethodImplOptions aaj = MethodImplOptions.AggressiveInlining | MethodImplOptions.AggressiveOptimization;
+		const MethodImplOptions Aggressive = MethodImplOptions.AggressiveInlining | MethodImplOptions.AggressiveOptimization;
 		public double x, y, w, h;
 		[MethodImpl(MethodImplOptions.AggressiveInlining | MethodImplOptions.AggressiveOptimization)]
 		public Rect2d(double a,double b,double c,double d) {
