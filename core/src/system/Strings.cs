@@ -2,7 +2,7 @@ namespace core.system
 {
     /// <summary>
     /// String table of ProductInfo. exeFileName is fixed by the project itself (the program's own file name,
-    /// AssemblyName of 002_cydetragui). The others are hidden resources: each stands here as a placeholder
+    /// AssemblyName of cydetragui). The others are hidden resources: each stands here as a placeholder
     /// that names its id, in a form that does not throw where it is used (braralioURL is a valid URI on this machine).
     /// </summary>
     public static class Strings
