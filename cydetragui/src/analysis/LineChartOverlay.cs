@@ -82,20 +82,7 @@ namespace cydetra.gui.analysis {
                 }
 
                 var maxY = double.MinValue;
-                foreach (var sample in recording.eyeTrackingData.samples) {
-                    var sampleTimeUS = new TimePointUS(sample.timestampMicroSec);
-                    if (startStimulus < sampleTimeUS && sampleTimeUS < endStimulus &&
-                        sample.porRaw.x != double.MinValue && sample.porRaw.y != double.MinValue) {
-                        var pointOnStimulus = stimulusPxConverter.toPx(
-                            transformationMatrixRecording.toS(new Point2d(sample.porRaw.x, sample.porRaw.y)));
-                        maxY = Math.Max(maxY, Math.Sqrt(
-                            Math.Pow(pointOnStimulus.x, 2)
-                            + Math.Pow(pointOnStimulus.y, 2)
-                        ));
-                    }
-                }
-
-                var scale = height / maxY;
+                var dataPoints = new List<ChartControl.DataPoint>();
 
                 foreach (var sample in recording.eyeTrackingData.samples) {
                     var timeStampUS = new TimePointUS(sample.timestampMicroSec);
@@ -111,8 +98,16 @@ namespace cydetra.gui.analysis {
                             + Math.Pow(positionOnStimulus.y, 2)
                         );
 
-                        chartControl.addDataPoint(new ChartControl.DataPoint { timestamp = time, x = z * scale }, recording.name);
+                        maxY = Math.Max(maxY, z);
+                        dataPoints.Add(new ChartControl.DataPoint { timestamp = time, x = z });
                     }
+                }
+
+                var scale = height / maxY;
+
+                foreach (var dataPoint in dataPoints) {
+                    dataPoint.x *= scale;
+                    chartControl.addDataPoint(dataPoint, recording.name);
                 }
                 chartControl.preprocessData();
 
