@@ -8,6 +8,8 @@ namespace core.recording
 {
     public class TableExporterCSV : TableExporter
     {
+        private static readonly char[] CharactersToQuote = { ';', '"', '\r', '\n' };
+
         private System.IO.StreamWriter _writer;
 
         public TableExporterCSV(string outputFilePath, bool includeHeader)
@@ -55,7 +57,7 @@ namespace core.recording
 
         private string escape(string text)
         {
-            if (text.IndexOfAny(new char[] { ';', '"', '\r', '\n' }) < 0)
+            if (text.IndexOfAny(CharactersToQuote) < 0)
             {
                 return text;
             }
