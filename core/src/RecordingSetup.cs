@@ -54,7 +54,7 @@ internal static  class RecordingSetup
                 {
                     if (!loaded)
                     {
-                        return new OperationResult<bool>() { Value = false, SensorName = sensor.GetName() as string };
+                        return new OperationResult<bool>() { Value = false, SensorName = sensor.GetName() };
                     }
                 }
             }
@@ -104,7 +104,7 @@ internal static  class RecordingSetup
                     {
                         if (!screenChanged)
                         {
-                            return new OperationResult<bool>() { Value = false, SensorName = sensor.GetName() as string };
+                            return new OperationResult<bool>() { Value = false, SensorName = sensor.GetName() };
                         }
                     }
                 }
@@ -115,7 +115,7 @@ internal static  class RecordingSetup
                 {
                     if (!started)
                     {
-                        return new OperationResult<bool>() { Value = false, SensorName = sensor.GetName() as string };
+                        return new OperationResult<bool>() { Value = false, SensorName = sensor.GetName() };
                     }
                 }
             }
