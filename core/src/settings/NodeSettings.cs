@@ -108,12 +108,12 @@ namespace core.settings
             {
                 entry = new EntryType();
                 options.Add(identifier, entry);
-            }
 
-            entry.Changed += delegate (object sender, EventArgs e)
-            {
-                ((EventHandler<SettingEntry>)Changed)?.Invoke(this, entry);
-            };
+                entry.Changed += delegate (object sender, EventArgs e)
+                {
+                    ((EventHandler<SettingEntry>)Changed)?.Invoke(this, entry);
+                };
+            }
 
             Assert.assert(entry is EntryType);
             return (EntryType)entry;
