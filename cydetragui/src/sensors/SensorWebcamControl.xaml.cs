@@ -49,6 +49,8 @@ namespace cydetra.gui.sensors
         {
             this.Loaded -= SensorWebcamControl_Loaded;
             this.Unloaded -= UserControl_Unloaded;
+            // The sensor keeps its one capture element, so the next control can host it.
+            grid.Children.Remove(m_sensor.getCaptureElement());
 
             m_sensor = null;
         }
