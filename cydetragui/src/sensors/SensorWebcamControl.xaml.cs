@@ -50,7 +50,7 @@ namespace cydetra.gui.sensors
             this.Loaded -= SensorWebcamControl_Loaded;
             this.Unloaded -= UserControl_Unloaded;
             // The sensor keeps its one capture element, so the next control can host it.
-            grid.Children.Remove(m_sensor.getCaptureElement());
+            UserControl_Unloaded(this, null);
 
             m_sensor = null;
         }
